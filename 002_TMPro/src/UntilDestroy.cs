@@ -1,0 +1,32 @@
+using UnityEngine;
+
+public class UntilDestroy : MonoBehaviour
+{
+    public float time;
+    public bool audio;
+    private float time2;
+
+    // Update is called once per frame
+    void Update()
+    {
+        // Timer mode counts down scaled time. Audio mode destroys once the AudioSource has been
+        // stopped for more than 0.5 s in total.
+        if (!audio)
+        {
+            time -= Time.deltaTime;
+            if (time <= 0)
+            {
+                Destroy(this.gameObject);
+            }
+        }
+        else
+        {
+            if (!GetComponent<AudioSource>().isPlaying)
+            {
+                // This is not reset if playback resumes, so stopped stretches add up.
+                time2 += Time.deltaTime;
+                if (time2 > 0.5f) Destroy(this.gameObject);
+            }
+        }
+    }
+}
