@@ -1,0 +1,5 @@
+namespace Everly {
+    public class ErrorEventArgs : System.EventArgs {
+        public string message { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace EverlyUsersManager {
+    public class User {
+        public string name { get; set; }
+        public string sessionKey { get; set; }
+    }
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using EverlyLastFM;
+using EverlyUsersManager;
+using SoldeNix;
+using Xunit;
+
+namespace Tests
+{
+    public class LastFmTests : RunFolder
+    {
+        readonly Process server;
+        readonly List<string> calls = new List<string>();
+
+        public LastFmTests()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            server = Process.Start(new ProcessStartInfo("mono",
+                $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LastFmServer.exe")}\" {port} key secret alice wonder")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            using (ManualResetEventSlim listening = new ManualResetEventSlim())
+            {
+                server.OutputDataReceived += (s, e) => { lock (calls) calls.Add(e.Data); listening.Set(); };
+                server.BeginOutputReadLine();
+                Assert.True(listening.Wait(20000));
+            }
+            LastFMClient.apiRoot = $"http://127.0.0.1:{port}/2.0/";
+            LastFMClient.apiKey = "key";
+            LastFMClient.apiSecret = "secret";
+        }
+
+        public override void Dispose()
+        {
+            server.Kill();
+            server.WaitForExit();
+            base.Dispose();
+        }
+
+        bool Called(string text)
+        {
+            Thread.Sleep(200);
+            lock (calls) return calls.Any(line => line != null && line.Contains(text));
+        }
+
+        static MapInfo Map()
+        {
+            MapInfo map = new MapInfo
+            {
+                mapName = "map",
+                songInfo = new SongInfo { title = "Song", artist = "Band", album = "Record" },
+                inputsFileName = "inputs.json"
+            };
+            map.SaveInputs(new Inputs { inputs = new List<Input> { new Input { key = "a", time = 95f } } });
+            return map;
+        }
+
+        [Fact]
+        public void SignsInShowsThePictureAndScrobblesAMap()
+        {
+            LastFMClient client = new LastFMClient();
+            int changes = 0;
+            client.LoginStatusChange += (s, e) => changes++;
+            Assert.False(client.loggedIn);
+
+            client.Login("alice", "wonder").Wait();
+            Assert.Equal(1, changes);
+            Assert.True(client.loggedIn);
+            Assert.Equal("alice", client.username);
+
+            string picture = null;
+            client.GotProfilePicture += (s, e) => picture = e.profilePictureUrl;
+            client.GetProfilePicture().Wait();
+            Assert.EndsWith("/avatar.png", picture);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/default-background.png")),
+                new WebClient().DownloadData(picture));
+
+            int scrobbled = 0;
+            client.ScrobbleSuccess += (s, e) => scrobbled++;
+            client.ScrobbleError += (s, e) => Assert.Fail(e.message);
+            client.OnMapStart(Map()).Wait();
+            Assert.True(Called("track.updateNowPlaying album=Record artist=Band duration=95"));
+            client.OnMapEnd().Wait();
+            client.OnMapEnd().Wait();
+            Assert.Equal(1, scrobbled);
+            Assert.True(Called("track.scrobble album=Record artist=Band duration=95"));
+
+            LastFMClient restarted = new LastFMClient();
+            Assert.True(restarted.loggedIn);
+            Assert.Equal("alice", restarted.username);
+
+            restarted.Logout();
+            Assert.False(restarted.loggedIn);
+            Assert.False(new LastFMClient().loggedIn);
+        }
+
+        [Fact]
+        public void WrongPasswordStaysSignedOut()
+        {
+            LastFMClient client = new LastFMClient();
+            bool changed = false;
+            client.LoginStatusChange += (s, e) => changed = true;
+
+            client.Login("alice", "guess").Wait();
+
+            Assert.True(changed);
+            Assert.False(client.loggedIn);
+            Assert.False(UsersManager.UserExists());
+        }
+
+        [Fact]
+        public void FailedScrobbleReachesScrobbleError()
+        {
+            UsersManager.SaveUser(new User { name = "alice", sessionKey = "stale" });
+            LastFMClient client = new LastFMClient();
+            List<string> errors = new List<string>();
+            client.ScrobbleError += (s, e) => errors.Add(e.message);
+            client.ScrobbleSuccess += (s, e) => Assert.Fail("scrobbled");
+
+            client.OnMapStart(Map()).Wait();
+            client.OnMapEnd().Wait();
+
+            Assert.Equal(2, errors.Count);
+            Assert.All(errors, message => Assert.StartsWith("Invalid session key", message));
+        }
+    }
+}
