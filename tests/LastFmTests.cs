@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using EverlyLastFM;
 using EverlyUsersManager;
 using SoldeNix;
@@ -52,6 +53,17 @@ namespace Tests
             lock (calls) return calls.Any(line => line != null && line.Contains(text));
         }
 
+        // The client's events come back on the frame loop, so frames run until the call is over.
+        static void Run(Task call)
+        {
+            for (int i = 0; i < 1000 && !call.IsCompleted; i++)
+            {
+                UnityEngine.Host.Frame();
+                Thread.Sleep(10);
+            }
+            Assert.True(call.IsCompleted);
+        }
+
         static MapInfo Map()
         {
             MapInfo map = new MapInfo
@@ -72,14 +84,14 @@ namespace Tests
             client.LoginStatusChange += (s, e) => changes++;
             Assert.False(client.loggedIn);
 
-            client.Login("alice", "wonder").Wait();
+            Run(client.Login("alice", "wonder"));
             Assert.Equal(1, changes);
             Assert.True(client.loggedIn);
             Assert.Equal("alice", client.username);
 
             string picture = null;
             client.GotProfilePicture += (s, e) => picture = e.profilePictureUrl;
-            client.GetProfilePicture().Wait();
+            Run(client.GetProfilePicture());
             Assert.EndsWith("/avatar.png", picture);
             Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/default-background.png")),
                 new WebClient().DownloadData(picture));
@@ -87,10 +99,10 @@ namespace Tests
             int scrobbled = 0;
             client.ScrobbleSuccess += (s, e) => scrobbled++;
             client.ScrobbleError += (s, e) => Assert.Fail(e.message);
-            client.OnMapStart(Map()).Wait();
+            Run(client.OnMapStart(Map()));
             Assert.True(Called("track.updateNowPlaying album=Record artist=Band duration=95"));
-            client.OnMapEnd().Wait();
-            client.OnMapEnd().Wait();
+            Run(client.OnMapEnd());
+            Run(client.OnMapEnd());
             Assert.Equal(1, scrobbled);
             Assert.True(Called("track.scrobble album=Record artist=Band duration=95"));
 
@@ -110,7 +122,7 @@ namespace Tests
             bool changed = false;
             client.LoginStatusChange += (s, e) => changed = true;
 
-            client.Login("alice", "guess").Wait();
+            Run(client.Login("alice", "guess"));
 
             Assert.True(changed);
             Assert.False(client.loggedIn);
@@ -126,8 +138,8 @@ namespace Tests
             client.ScrobbleError += (s, e) => errors.Add(e.message);
             client.ScrobbleSuccess += (s, e) => Assert.Fail("scrobbled");
 
-            client.OnMapStart(Map()).Wait();
-            client.OnMapEnd().Wait();
+            Run(client.OnMapStart(Map()));
+            Run(client.OnMapEnd());
 
             Assert.Equal(2, errors.Count);
             Assert.All(errors, message => Assert.StartsWith("Invalid session key", message));

@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Tests
 {
-    // Each test works in a fresh run folder holding DefaultResources, as the game's own folder does.
+    // Each test works in a fresh run folder holding DefaultResources, as the game's own folder does,
+    // with the engine reset.
     public class RunFolder : IDisposable
     {
         readonly string previous = Directory.GetCurrentDirectory();
@@ -18,6 +19,7 @@ namespace Tests
             Selroto.Other.CopyDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DefaultResources"),
                 Path.Combine(folder, "DefaultResources"));
             Directory.SetCurrentDirectory(folder);
+            UnityEngine.Host.Reset();
         }
 
         public virtual void Dispose()

@@ -13,7 +13,7 @@ namespace UnityEngine
                 return null;
             Texture2D texture = new Texture2D(2, 2);
             texture.LoadImage(File.ReadAllBytes(file));
-            return new Sprite(texture) as T;
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.one * 0.5f) as T;
         }
     }
 }
