@@ -54,7 +54,7 @@ namespace Tests
         JObject NextActivity(string details)
         {
             string line = Activity(l => l.StartsWith("activity ") && l.Contains(details));
-            Assert.NotNull(line);
+            Assert.True(line != null, string.Join("\n", lines));
             return JObject.Parse(line.Substring("activity ".Length));
         }
 

@@ -31,6 +31,18 @@ static class Program
 
     static void Serve(Socket client)
     {
+        try
+        {
+            Answer(client);
+        }
+        catch (Exception e)
+        {
+            Console.Error.WriteLine(e);
+        }
+    }
+
+    static void Answer(Socket client)
+    {
         using (NetworkStream stream = new NetworkStream(client, true))
         {
             while (Read(stream, out int opcode, out JObject payload))
