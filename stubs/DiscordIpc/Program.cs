@@ -35,6 +35,9 @@ static class Program
         {
             Answer(client);
         }
+        catch (IOException)
+        {
+        }
         catch (Exception e)
         {
             Console.Error.WriteLine(e);

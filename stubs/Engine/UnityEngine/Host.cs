@@ -217,7 +217,24 @@ namespace UnityEngine
             mb.awoken = true;
             Call(mb, "Awake");
             if (mb.enabled && !mb.destroyed && mb.owner.activeInHierarchy)
-                Call(mb, "OnEnable");
+                Enable(mb);
+        }
+
+        // OnEnable and OnDisable alternate, however often activation reaches a script.
+        static void Enable(MonoBehaviour mb)
+        {
+            if (mb.live)
+                return;
+            mb.live = true;
+            Call(mb, "OnEnable");
+        }
+
+        static void Disable(MonoBehaviour mb)
+        {
+            if (!mb.live)
+                return;
+            mb.live = false;
+            Call(mb, "OnDisable");
         }
 
         internal static void ActivationChanged(GameObject go, bool active)
@@ -231,11 +248,11 @@ namespace UnityEngine
                     if (!mb.awoken)
                         Awaken(mb);
                     else if (mb.enabled)
-                        Call(mb, "OnEnable");
+                        Enable(mb);
                 }
-                else if (!active && mb.awoken && mb.enabled)
+                else if (!active && !go.activeInHierarchy)
                 {
-                    Call(mb, "OnDisable");
+                    Disable(mb);
                 }
             }
             if (!active)
@@ -259,8 +276,10 @@ namespace UnityEngine
                 return;
             if (!mb.awoken)
                 Awaken(mb);
+            else if (enabled)
+                Enable(mb);
             else
-                Call(mb, enabled ? "OnEnable" : "OnDisable");
+                Disable(mb);
         }
 
         internal static void QueueDestroy(Object obj, float delay)
@@ -272,7 +291,7 @@ namespace UnityEngine
         {
             if (go.destroyed)
                 return;
-            DestroyTree(go, go.activeInHierarchy);
+            DestroyTree(go);
             Transform parent = go.transform.parentValue;
             if (parent != null)
                 parent.children.Remove(go.transform);
@@ -280,15 +299,12 @@ namespace UnityEngine
                 roots.Remove(go);
         }
 
-        static void DestroyTree(GameObject go, bool wasActive)
+        static void DestroyTree(GameObject go)
         {
             foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToList())
-            {
-                if (wasActive && mb.awoken && mb.enabled)
-                    Call(mb, "OnDisable");
-            }
+                Disable(mb);
             foreach (Transform child in go.transform.children.ToList())
-                DestroyTree(child.gameObject, wasActive && child.gameObject.activeSelf);
+                DestroyTree(child.gameObject);
             foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToList())
             {
                 if (mb.awoken)
@@ -310,8 +326,7 @@ namespace UnityEngine
             }
             if (c is MonoBehaviour mb && mb.awoken)
             {
-                if (mb.enabled && mb.owner.activeInHierarchy)
-                    Call(mb, "OnDisable");
+                Disable(mb);
                 Call(mb, "OnDestroy");
             }
             c.destroyed = true;

@@ -9,6 +9,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool awoken;
         [NonSerialized] internal bool started;
+        [NonSerialized] internal bool live;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

@@ -36,32 +36,41 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, new DownloadHandlerBuffer());
         }
 
+        // A file is read at once and the request is done by the next frame; http(s) runs in the
+        // background and is done on the frame after its answer.
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             UnityWebRequestAsyncOperation operation = new UnityWebRequestAsyncOperation(this);
-            SynchronizationContext frames = SynchronizationContext.Current;
-            Task.Run(async () =>
+            if (!url.StartsWith("http://") && !url.StartsWith("https://"))
             {
-                try
-                {
-                    await Fetch();
-                }
-                catch (Exception e)
-                {
-                    Fail(Result.ConnectionError, e is HttpRequestException h && h.InnerException is WebException w
-                        && w.Status == WebExceptionStatus.NameResolutionFailure ? "Cannot resolve destination host" : "Cannot connect to destination host");
-                }
-                void Done(object state)
-                {
-                    isDone = true;
-                    operation.isDone = true;
-                }
-                if (frames != null)
-                    frames.Post(Done, null);
-                else
-                    Done(null);
-            });
+                Complete(Fetch(), operation, null);
+                return operation;
+            }
+            SynchronizationContext frames = SynchronizationContext.Current;
+            Task.Run(() => Complete(Fetch(), operation, frames));
             return operation;
+        }
+
+        void Complete(Task fetch, UnityWebRequestAsyncOperation operation, SynchronizationContext frames)
+        {
+            try
+            {
+                fetch.GetAwaiter().GetResult();
+            }
+            catch (Exception e)
+            {
+                Fail(Result.ConnectionError, e is HttpRequestException h && h.InnerException is WebException w
+                    && w.Status == WebExceptionStatus.NameResolutionFailure ? "Cannot resolve destination host" : "Cannot connect to destination host");
+            }
+            void Done(object state)
+            {
+                isDone = true;
+                operation.isDone = true;
+            }
+            if (frames != null)
+                frames.Post(Done, null);
+            else
+                Done(null);
         }
 
         async Task Fetch()

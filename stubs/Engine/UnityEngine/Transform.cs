@@ -36,6 +36,19 @@ namespace UnityEngine
             return children[index];
         }
 
+        public Transform Find(string n)
+        {
+            return children.Find(child => child.gameObject.name == n);
+        }
+
+        public void SetSiblingIndex(int index)
+        {
+            if (parentValue == null)
+                return;
+            parentValue.children.Remove(this);
+            parentValue.children.Insert(index, this);
+        }
+
         public IEnumerator GetEnumerator()
         {
             for (int i = 0; i < children.Count; i++)

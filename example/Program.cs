@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using UnityEngine;
+
+/// <summary>
+/// The start: plays the engine's part. It loads the first scene, runs the frames at 60 per second
+/// and passes on the commands typed on standard input. A blank window lets Windows Forms read Shift
+/// and Caps Lock for the scripts.
+/// </summary>
+public static class Program
+{
+    [STAThread]
+    public static void Main()
+    {
+        Host.Reset();
+        Scenes.Register();
+        Form window = new Form { Text = "Game" };
+        window.Show();
+
+        BlockingCollection<string> lines = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                lines.Add(line);
+            }
+            lines.CompleteAdding();
+        }) { IsBackground = true }.Start();
+
+        Host.LoadScene("Splash");
+        Stopwatch clock = Stopwatch.StartNew();
+        float waitUntil = 0;
+        long frames = 0;
+        while (!Host.quitRequested)
+        {
+            if (Time.unscaledTime >= waitUntil)
+            {
+                if (lines.TryTake(out string line))
+                {
+                    try
+                    {
+                        waitUntil = Time.unscaledTime + Commands.Run(line);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine(e.InnerException?.Message ?? e.Message);
+                    }
+                }
+                else if (lines.IsCompleted)
+                {
+                    break;
+                }
+            }
+            Host.Frame();
+            System.Windows.Forms.Application.DoEvents();
+            frames++;
+            int ahead = (int)(frames * 1000 / 60 - clock.ElapsedMilliseconds);
+            if (ahead > 0)
+            {
+                Thread.Sleep(ahead);
+            }
+        }
+        window.Close();
+    }
+}

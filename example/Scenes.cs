@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// The scenes in build order: a first scene that loads the main menu, as a splash screen would, then
+/// the three scenes the scripts load by name.
+/// </summary>
+public static class Scenes
+{
+    public static void Register()
+    {
+        Host.AddScene("Splash", () => Kit.Add<ASyncLoader>("Loader").sceneName = "Main Menu");
+        Host.AddScene("Main Menu", MainMenuScene.Build);
+        Host.AddScene("Map Editor", MapEditorScene.Build);
+        Host.AddScene("Map Player", MapPlayerScene.Build);
+    }
+}
