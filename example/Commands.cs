@@ -28,13 +28,17 @@ public static class Commands
                 foreach (string key in rest.Split(' '))
                 {
                     Input.Press(Key(key));
+                    X11Keys.Send(Key(key), true);
+                    X11Keys.Send(Key(key), false);
                 }
                 return 0;
             case "hold":
                 Input.Hold(Key(rest));
+                X11Keys.Send(Key(rest), true);
                 return 0;
             case "release":
                 Input.Release(Key(rest));
+                X11Keys.Send(Key(rest), false);
                 return 0;
             case "scroll":
                 Input.Scroll(Number(rest));

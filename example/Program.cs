@@ -19,6 +19,7 @@ public static class Program
         Scenes.Register();
         Form window = new Form { Text = "Game" };
         window.Show();
+        X11Keys.Focus(window.Handle);
 
         BlockingCollection<string> lines = new BlockingCollection<string>();
         new Thread(() =>

@@ -211,9 +211,9 @@ public class MapListManager : MonoBehaviour
             // Only entries flagged as selected are removed, together with their prefab root.
             Destroy(map.transform.parent.gameObject);
         }
-        // Destroy takes effect at the end of the frame, so the deleted entry can still be found
-        // here and picked at random.
-        SongContent[] songs = FindObjectsOfType<SongContent>();
+        // Destroy takes effect at the end of the frame, so the deleted entry, still selected, is
+        // left out of the random pick.
+        SongContent[] songs = FindObjectsOfType<SongContent>().Where(song => !song.selected).ToArray();
         if (songs.Length != 0)
         {
             songs[UnityEngine.Random.Range(0, songs.Length)].SelectMap();
