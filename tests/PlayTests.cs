@@ -1,6 +1,7 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -32,11 +33,16 @@ namespace Tests
         [Fact]
         public void NotesAreJudgedAndTheEndScreenShowsTheResults()
         {
-            TestMaps.Create("first", 6, 120, ("a", 1f), ("Return", 1.5f), ("b", 2f), ("Space", 2.5f));
+            TestMaps.Create("first", 6, 120, ("a", 1f), ("Return", 1.5f), ("b", 2f), ("Space", 2.5f), ("CapsLock", 3f));
             MapPlayer player = OpenMap("first");
             InputManager judge = Object.FindObjectOfType<InputManager>();
-            Assert.Equal(4, player.timeLine.childCount);
+            Assert.Equal(5, player.timeLine.childCount);
             Assert.Equal("first", player.mapNameText.text);
+            Assert.Equal("a", player.timeLine.GetChild(0).GetChild(1).GetComponent<TMP_Text>().text);
+            Image enter = player.timeLine.GetChild(1).GetChild(2).GetComponent<Image>();
+            Assert.True(enter.enabled);
+            Assert.Same(ResourceManager.instance.enterSprite, enter.sprite);
+            Assert.Same(ResourceManager.instance.capsLockSprite, player.timeLine.GetChild(4).GetChild(2).GetComponent<Image>().sprite);
 
             PressAt(player, 1f, KeyCode.A);
             Assert.Equal(1, judge.perfects);
@@ -50,12 +56,17 @@ namespace Tests
             Assert.Equal(2, judge.perfects);
             Host.Frame();
             Assert.Equal(62.5, judge.accuracy);
+            PressAt(player, 3f, KeyCode.CapsLock);
+            Assert.Equal(3, judge.perfects);
 
             FramesUntil(() => Find<Transform>("End Screen") != null);
             Frames(5);
-            Assert.Equal("2", player.perfectText.text);
+            Assert.Equal("3", player.perfectText.text);
             Assert.Equal("1", player.goodText.text);
             Assert.Equal("1", player.missText.text);
+            Commands.Click("Menu");
+            Frames(0.6f);
+            Assert.Equal("Main Menu", Host.activeScene);
         }
 
         [Fact]
@@ -139,6 +150,10 @@ namespace Tests
             Frames(0.5f);
             Assert.StartsWith("Progress: 4.1", judge.progressText.text);
             Assert.EndsWith("(99%)", judge.progressText.text);
+            Commands.Click("Retry");
+            Frames(0.8f);
+            Assert.NotSame(player, Object.FindObjectOfType<MapPlayer>());
+            Assert.Equal(1f, Time.timeScale);
         }
 
         [Fact]
