@@ -32,6 +32,24 @@ public static class Program
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
+        System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer { Interval = 50 };
+        dialogs.Tick += (sender, e) =>
+        {
+            Form dialog = Dialogs.Open();
+            if (dialog != null && lines.TryTake(out string line))
+            {
+                try
+                {
+                    Dialogs.Run(dialog, line);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine(ex.Message);
+                }
+            }
+        };
+        dialogs.Start();
+
         Host.LoadScene("Splash");
         Stopwatch clock = Stopwatch.StartNew();
         float waitUntil = 0;

@@ -20,7 +20,8 @@ namespace AnotherFileBrowser.Windows
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
                 dialog.Title = browserProperties.title;
-                dialog.InitialDirectory = browserProperties.initialDir;
+                // Mono starts in ~/Desktop, which the dialog refuses when it does not exist.
+                dialog.InitialDirectory = browserProperties.initialDir ?? Environment.CurrentDirectory;
                 dialog.Filter = browserProperties.filter;
                 dialog.FilterIndex = browserProperties.filterIndex;
                 dialog.RestoreDirectory = browserProperties.restoreDirectory;
