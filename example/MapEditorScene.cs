@@ -109,6 +109,7 @@ public static class MapEditorScene
         KeyAnimations note = go.AddComponent<KeyAnimations>();
         KeyEditor edit = go.AddComponent<KeyEditor>();
         Button button = Kit.Button("Note Button", go.transform, edit, "ToggleMenu");
+        button.transform.Find("Label").GetComponent<TMP_Text>().text = "";
         note.noteImage = button.GetComponent<Image>();
         note.noteText = Kit.Text("Key", go.transform, "", true);
         note.noteImage2 = Kit.Image("Icon", go.transform);

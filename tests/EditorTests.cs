@@ -81,5 +81,114 @@ namespace Tests
             Frames(0.6f);
             Assert.Equal("Main Menu", Host.activeScene);
         }
+
+        InputRecorder EditMap(string name)
+        {
+            InputRecorder recorder = OpenEditor();
+            FramesUntil(() => recorder.mapContentHolder.childCount > 0);
+            Frames(0.2f);
+            Commands.Call("MapContent[" + name + "].EditMap");
+            Frames(0.2f);
+            return recorder;
+        }
+
+        static string[] Saved(string name)
+        {
+            return MapManager.LoadMapInfo(name).LoadInputs(false).inputs.Select(i => i.key + "@" + i.time).ToArray();
+        }
+
+        static KeyEditor Note(string key)
+        {
+            return Object.FindObjectsOfType<KeyEditor>().Single(k => k.transform.GetChild(1).GetComponent<TMP_Text>().text == key);
+        }
+
+        [Fact]
+        public void NotesAreRecordedPlacedMovedChangedDeletedAndReset()
+        {
+            TestMaps.Create("notes", 4, 120);
+            InputRecorder recorder = EditMap("notes");
+            Assert.Equal(32, recorder.bpmTickTimeline.childCount);
+
+            Commands.Click("Start Recording");
+            Assert.Equal("Stop Recording", recorder.recordButtonText.text);
+            FramesUntil(() => recorder.time >= 0.48f);
+            UnityEngine.Input.Press(KeyCode.A);
+            FramesUntil(() => recorder.time >= 1.1f);
+            UnityEngine.Input.Press(KeyCode.Tab);
+            Host.Frame();
+            Commands.Click("Stop Recording");
+            Assert.Equal(new[] { "a@0.5", "Any@1.125" }, Saved("notes"));
+
+            UnityEngine.Input.Hold(KeyCode.LeftControl);
+            Host.Frame();
+            UnityEngine.Input.Press(KeyCode.B);
+            Frames(0.1f);
+            UnityEngine.Input.Release(KeyCode.LeftControl);
+            Frames(0.1f);
+            Assert.Equal(new[] { "b@0", "a@0.5", "Any@1.125" }, Saved("notes"));
+
+            Note("a").ToggleMenu();
+            Frames(0.1f);
+            Commands.Click("Move");
+            UnityEngine.Input.MoveMouse(new Vector3((1.5f / (5 * 16f / 9) + 1) / 2 * 1920, 540, 0));
+            Frames(0.1f);
+            UnityEngine.Input.Press(KeyCode.Mouse0);
+            Frames(0.1f);
+            Assert.Equal(new[] { "b@0", "Any@1.125", "a@0.625" }.OrderBy(k => k), Saved("notes").OrderBy(k => k));
+
+            Note("a").ToggleMenu();
+            Frames(0.1f);
+            Commands.Click("Change Key");
+            Frames(0.1f);
+            UnityEngine.Input.Press(KeyCode.C);
+            Frames(0.1f);
+            Assert.Contains("c@0.625", Saved("notes"));
+
+            Note("b").ToggleMenu();
+            Frames(0.1f);
+            Commands.Click("Delete Note");
+            Frames(0.1f);
+            Assert.DoesNotContain("b@0", Saved("notes"));
+
+            Commands.Click("Reset Map");
+            Frames(0.2f);
+            Commands.Click("Yes");
+            Frames(0.2f);
+            Assert.Empty(Saved("notes"));
+            Assert.Equal(0, recorder.timeLine.childCount);
+
+            Commands.Click("Exit Editor");
+            Frames(0.2f);
+            Assert.True(recorder.mapSelectionPanel.activeSelf);
+        }
+
+        [Fact]
+        public void ReloadDropsDuplicatesAndInvalidKeysAndPlayModeHitsTheNotes()
+        {
+            TestMaps.Create("messy", 4, 120, ("a", 0.25f), ("b", 0.25f), ("1", 0.5f), ("c", 0.75f));
+            InputRecorder recorder = EditMap("messy");
+            Assert.Equal(new[] { "a@0.25", "c@0.75" }, Saved("messy"));
+
+            UnityEngine.Input.Press(KeyCode.RightArrow);
+            Frames(0.1f);
+            Assert.Equal(0.125f, recorder.startTimeSlider.value);
+            UnityEngine.Input.Scroll(2);
+            Frames(0.1f);
+            Assert.Equal(0.375f, recorder.startTimeSlider.value);
+            UnityEngine.Input.Press(KeyCode.A);
+            Frames(0.1f);
+            Assert.Equal(0.25f, recorder.time);
+            Commands.Slide("Zoom", 8);
+            Host.Frame();
+            Assert.Equal(8f, Camera.main.orthographicSize);
+
+            Commands.Slide("Start Time", 0);
+            Commands.Click("Start Playing");
+            FramesUntil(() => recorder.time > 0.9f);
+            Assert.All(Object.FindObjectsOfType<KeyAnimations>(), note => Assert.True(note.hit));
+            Commands.Click("Stop Playing");
+            Frames(0.1f);
+            Assert.Equal(2, recorder.timeLine.childCount);
+        }
     }
 }

@@ -117,7 +117,7 @@ public class KeyEditor : MonoBehaviour
             {
                 if (Input.GetKeyDown(keyCode))
                 {
-                    if (!(keyCode.ToString().Length > 1 && keyCode != KeyCode.Return && keyCode != KeyCode.Space && keyCode != KeyCode.CapsLock && keyCode != KeyCode.Tab)) continue;
+                    if (keyCode.ToString().Length > 1 && keyCode != KeyCode.Return && keyCode != KeyCode.Space && keyCode != KeyCode.CapsLock && keyCode != KeyCode.Tab) continue;
                     
                     UpdateIndex();
                     var keyCodeString = keyCode.ToString();
