@@ -2,6 +2,7 @@ using Cinemachine;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 
 /// <summary>
@@ -20,6 +21,13 @@ public static class MainMenuScene
         sfxGroup = new AudioMixerGroup { audioMixer = mixer };
         Managers();
         Cursor();
+        PostProcessVolume volume = Kit.Add<PostProcessVolume>("Post Processing");
+        volume.profile = ScriptableObject.CreateInstance<PostProcessProfile>();
+        volume.profile.settings.Add(ScriptableObject.CreateInstance<ColorGrading>());
+        volume.gameObject.AddComponent<ChangeUiColor>().saturation = true;
+        RandomRotation particles = Kit.Add<RandomRotation>("Particles");
+        particles.randomRot = new Vector2(-30, 30);
+        particles.gameObject.AddComponent<ChangeUiColor>().particle = true;
 
         MainMenu menu = Kit.Add<MainMenu>("Main Menu");
         menu.song = menu.gameObject.AddComponent<AudioSource>();
@@ -282,6 +290,8 @@ public static class MainMenuScene
         s.buttonGradientToggle = Kit.Toggle("Button Gradient", theme, s, "ToggleButtonGradient");
 
         Transform swatches = Kit.Node("Colors", theme).transform;
+        ColorPicker hsv = Kit.Add<ColorPicker>("Color Picker", theme);
+        hsv.colorText = Kit.Text("Color Name", hsv.transform);
         s.colors = new Image[colorNames.Length];
         for (int i = 0; i < colorNames.Length; i++)
         {
@@ -292,6 +302,9 @@ public static class MainMenuScene
             FlexibleColorPicker picker = pickerObject.AddComponent<FlexibleColorPicker>();
             Kit.Bind(picker.onColorChange, s.colors[i], "set_color");
             Kit.Bind(picker.onColorChange, s.applyButton, "SetActive", true);
+            ColorPreview preview = swatch.gameObject.AddComponent<ColorPreview>();
+            preview.colorPicker = hsv;
+            preview.colorName = colorNames[i];
             OpenColorPicker opener = swatch.gameObject.AddComponent<OpenColorPicker>();
             opener.colorPicker = pickerObject;
             opener.color = s.colors[i];

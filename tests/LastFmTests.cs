@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
-using System.Net.Sockets;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using EverlyLastFM;
@@ -16,34 +14,17 @@ namespace Tests
 {
     public class LastFmTests : RunFolder
     {
-        readonly Process server;
-        readonly List<string> calls = new List<string>();
+        readonly LastFmStandIn server = new LastFmStandIn();
+        readonly List<string> calls;
 
         public LastFmTests()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            server = Process.Start(new ProcessStartInfo("mono",
-                $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LastFmServer.exe")}\" {port} key secret alice wonder")
-            { UseShellExecute = false, RedirectStandardOutput = true });
-            using (ManualResetEventSlim listening = new ManualResetEventSlim())
-            {
-                server.OutputDataReceived += (s, e) => { lock (calls) calls.Add(e.Data); listening.Set(); };
-                server.BeginOutputReadLine();
-                Assert.True(listening.Wait(20000));
-            }
-            LastFMClient.apiRoot = $"http://127.0.0.1:{port}/2.0/";
-            LastFMClient.apiKey = "key";
-            LastFMClient.apiSecret = "secret";
+            calls = server.calls;
         }
 
         public override void Dispose()
         {
-            server.Kill();
-            server.WaitForExit();
+            server.Dispose();
             base.Dispose();
         }
 

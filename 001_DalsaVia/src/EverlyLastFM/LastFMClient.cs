@@ -51,7 +51,7 @@ namespace EverlyLastFM {
                 };
                 UsersManager.SaveUser(user);
             } catch (Exception) {
-                user = null;
+                // A refused sign-in leaves the user as they were.
             }
 
             LoginStatusChange?.Invoke(this, EventArgs.Empty);
