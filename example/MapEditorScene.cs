@@ -24,6 +24,7 @@ public static class MapEditorScene
         r.bpmTickTimeline.position = new Vector3(-4.5f, 0, 0);
         r.bpmTick = Host.Prefab(new GameObject("BPM Tick", typeof(SpriteRenderer)));
         r.bpmTick.AddComponent<ChangeUiColor>().timeLineColor = true;
+        r.bpmTick.AddComponent<OffscreenVis>();
         r.keyPrefab = NotePrefab();
 
         Transform ui = Kit.Node("Canvas", null).transform;
@@ -106,9 +107,12 @@ public static class MapEditorScene
     {
         GameObject go = Kit.Node("Note", null);
         go.AddComponent<Rigidbody2D>().isKinematic = true;
+        go.AddComponent<Canvas>();
         KeyAnimations note = go.AddComponent<KeyAnimations>();
         KeyEditor edit = go.AddComponent<KeyEditor>();
+        go.AddComponent<OldVisibilityController>();
         Button button = Kit.Button("Note Button", go.transform, edit, "ToggleMenu");
+        Kit.Bind(button.gameObject.AddComponent<UiOnClick>().rightClickEvent, edit, "ToggleMenu");
         button.transform.Find("Label").GetComponent<TMP_Text>().text = "";
         note.noteImage = button.GetComponent<Image>();
         note.noteText = Kit.Text("Key", go.transform, "", true);
@@ -116,6 +120,7 @@ public static class MapEditorScene
         note.noteImage2.enabled = false;
         note.gradientImage = Kit.Image("Gradient", go.transform);
         edit.menu = Kit.Panel("Note Menu", go.transform, false);
+        edit.menu.AddComponent<OnEnablePos>().posY = 1.5f;
         Kit.Button("Move", edit.menu.transform, edit, "Move");
         Kit.Button("Change Key", edit.menu.transform, edit, "ChangeInput");
         Kit.Button("Delete Note", edit.menu.transform, edit, "Delete");

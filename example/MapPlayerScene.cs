@@ -103,6 +103,8 @@ public static class MapPlayerScene
     {
         GameObject go = Kit.Node("Note", null, false);
         go.AddComponent<Rigidbody2D>().isKinematic = true;
+        go.AddComponent<Canvas>();
+        go.AddComponent<VisibilityController>();
         KeyAnimations note = go.AddComponent<KeyAnimations>();
         note.noteImage = Kit.Image("Note Image", go.transform);
         note.noteText = Kit.Text("Key", go.transform, "", true);

@@ -89,6 +89,7 @@ namespace Tests
             Assert.Equal(new[] { "a: 1", "Enter: 2" }, list.inputContentHolder.GetComponentsInChildren<TMP_Text>().Select(t => t.text));
             SongContent first = Object.FindObjectsOfType<SongContent>().Single(s => s.mapName == "first");
             Assert.True(first.song.isPlaying);
+            Assert.Same(first.song, list.vSc.GetComponent<VisualizerScript>().audioSource);
             Assert.Equal(0.25f, first.song.volume, 3);
             Assert.Equal((Color)new Color32(88, 255, 148, 255), first.difficultyImage.color);
             Assert.Contains("Big", list.mapBackground.GetComponent<Animator>().triggers);
