@@ -79,6 +79,26 @@ namespace Tests
             Input.Press(KeyCode.Mouse0);
             Host.Frame();
             Assert.Contains("Click", cursor.GetComponent<Animator>().triggers);
+            PriveRex.UserSettings settings = PriveRex.SettingsManager.LoadUserSettingsOrDefault();
+            settings.systemCursor = true;
+            PriveRex.SettingsManager.SaveUserSettings(settings);
+            cursor.Start();
+            Host.Frame();
+            Assert.True(Cursor.visible);
+            Assert.False(cursor.GetComponent<SpriteRenderer>().enabled);
+
+            RandomRotation tilt = new GameObject("Tilt").AddComponent<RandomRotation>();
+            tilt.randomRot = new Vector2(20, 30);
+            Host.Frame();
+            Assert.InRange(tilt.transform.eulerAngles.z, 19, 30);
+            Frames(5);
+            Assert.InRange(tilt.transform.eulerAngles.z, 0, 1);
+            GameObject raised = new GameObject("Raised");
+            raised.SetActive(false);
+            raised.AddComponent<OnEnablePos>().posY = 2;
+            raised.transform.position = new Vector3(3, 0, 1);
+            raised.SetActive(true);
+            Assert.Equal(new Vector3(3, 2, 1), raised.transform.position);
 
             Commands.Click("Play");
             Frames(0.7f);

@@ -168,6 +168,14 @@ namespace Tests
             TestMaps.Create("messy", 4, 120, ("a", 0.25f), ("b", 0.25f), ("1", 0.5f), ("c", 0.75f));
             InputRecorder recorder = EditMap("messy");
             Assert.Equal(new[] { "a@0.25", "c@0.75" }, Saved("messy"));
+            Canvas note = recorder.timeLine.GetChild(0).GetComponent<Canvas>();
+            Assert.True(note.enabled);
+            Commands.Slide("Start Time", 20);
+            Frames(0.5f);
+            Assert.False(note.enabled);
+            Commands.Slide("Start Time", 0);
+            Frames(0.5f);
+            Assert.True(note.enabled);
 
             UnityEngine.Input.Press(KeyCode.RightArrow);
             Frames(0.1f);

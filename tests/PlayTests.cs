@@ -43,6 +43,9 @@ namespace Tests
             Assert.True(enter.enabled);
             Assert.Same(ResourceManager.instance.enterSprite, enter.sprite);
             Assert.Same(ResourceManager.instance.capsLockSprite, player.timeLine.GetChild(4).GetChild(2).GetComponent<Image>().sprite);
+            Frames(0.2f);
+            Assert.False(player.timeLine.GetChild(0).GetComponent<VisibilityController>().enabled);
+            Assert.True(player.timeLine.GetChild(4).GetComponent<VisibilityController>().enabled);
 
             PressAt(player, 1f, KeyCode.A);
             Assert.Equal(1, judge.perfects);

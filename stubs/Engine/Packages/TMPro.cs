@@ -8,13 +8,11 @@ namespace TMPro
 {
     public class TMP_FontAsset : ScriptableObject
     {
-        public Font sourceFontFile { get; private set; }
-
         public static TMP_FontAsset CreateFontAsset(Font font)
         {
             if (font == null || !System.IO.File.Exists(font.path))
                 return null;
-            return new TMP_FontAsset { sourceFontFile = font, name = font.name };
+            return new TMP_FontAsset { name = font.name };
         }
     }
 
@@ -22,7 +20,6 @@ namespace TMPro
     {
         public string text = "";
         public TMP_FontAsset font;
-        public float fontSize = 36f;
     }
 
     public class TextMeshProUGUI : TMP_Text { }

@@ -12,8 +12,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; private set; }
-        public int frequency { get; private set; }
-        public int channels { get; private set; }
 
         // Reads the length from a WAV header or from the frames of an MP3 file; null when neither fits.
         internal static AudioClip Decode(byte[] data, AudioType type)
@@ -26,7 +24,7 @@ namespace UnityEngine
                 {
                     using (MpegFile mp3 = new MpegFile(new MemoryStream(data)))
                     {
-                        return new AudioClip { length = (float)mp3.Duration.TotalSeconds, frequency = mp3.SampleRate, channels = mp3.Channels };
+                        return new AudioClip { length = (float)mp3.Duration.TotalSeconds };
                     }
                 }
             }
@@ -38,21 +36,15 @@ namespace UnityEngine
 
         static AudioClip FromWav(byte[] data)
         {
-            int byteRate = 0, rate = 0, channels = 0;
+            int byteRate = 0;
             for (int at = 12; at + 8 <= data.Length;)
             {
                 string id = Encoding.ASCII.GetString(data, at, 4);
                 int size = BitConverter.ToInt32(data, at + 4);
                 if (id == "fmt ")
-                {
-                    channels = BitConverter.ToInt16(data, at + 10);
-                    rate = BitConverter.ToInt32(data, at + 12);
                     byteRate = BitConverter.ToInt32(data, at + 16);
-                }
                 else if (id == "data" && byteRate > 0)
-                {
-                    return new AudioClip { length = (float)size / byteRate, frequency = rate, channels = channels };
-                }
+                    return new AudioClip { length = (float)size / byteRate };
                 at += 8 + size + (size & 1);
             }
             return null;
@@ -81,11 +73,6 @@ namespace UnityEngine
         {
             playing = false;
             time = 0;
-        }
-
-        public void Pause()
-        {
-            playing = false;
         }
 
         internal override void EngineUpdate()

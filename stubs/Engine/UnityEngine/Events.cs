@@ -67,11 +67,6 @@ namespace UnityEngine.Events
         {
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
         }
-
-        public int GetPersistentEventCount()
-        {
-            return persistentCalls.Count;
-        }
     }
 
     [Serializable]
@@ -82,16 +77,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
         }
 
         public void Invoke()
@@ -111,16 +96,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
         }
 
         public void Invoke(T0 arg0)

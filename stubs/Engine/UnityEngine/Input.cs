@@ -45,7 +45,6 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta { get; private set; }
 
         public static bool anyKeyDown => down.Count > 0;
-        public static bool anyKey => held.Count > 0;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);

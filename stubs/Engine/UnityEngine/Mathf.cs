@@ -9,8 +9,6 @@ namespace UnityEngine
         public const float Rad2Deg = (float)(180 / Math.PI);
 
         public static float Abs(float f) => Math.Abs(f);
-        public static float Min(float a, float b) => Math.Min(a, b);
-        public static float Max(float a, float b) => Math.Max(a, b);
         public static float Log10(float f) => (float)Math.Log10(f);
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
@@ -46,12 +44,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random generator = new System.Random();
-
-        public static void InitState(int seed)
-        {
-            generator = new System.Random(seed);
-        }
+        static readonly System.Random generator = new System.Random();
 
         public static int Range(int minInclusive, int maxExclusive)
         {

@@ -20,7 +20,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isDone { get; private set; }
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
@@ -79,11 +78,10 @@ namespace UnityEngine.Networking
             if (url.StartsWith("http://") || url.StartsWith("https://"))
             {
                 HttpResponseMessage response = await http.GetAsync(url);
-                responseCode = (long)response.StatusCode;
                 data = await response.Content.ReadAsByteArrayAsync();
-                if (responseCode >= 400)
+                if ((int)response.StatusCode >= 400)
                 {
-                    Fail(Result.ProtocolError, "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase);
+                    Fail(Result.ProtocolError, "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase);
                     return;
                 }
             }
@@ -93,7 +91,6 @@ namespace UnityEngine.Networking
                 if (!File.Exists(path))
                     path = Uri.UnescapeDataString(path);
                 data = File.ReadAllBytes(path);
-                responseCode = 200;
             }
             if (downloadHandler != null && !downloadHandler.Receive(data))
             {

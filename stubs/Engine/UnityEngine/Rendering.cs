@@ -105,11 +105,6 @@ namespace UnityEngine
             triggers.Add(name);
         }
 
-        public void ResetTrigger(string name)
-        {
-            triggers.Remove(name);
-        }
-
         public void SetBool(string name, bool value)
         {
             bools[name] = value;
@@ -127,12 +122,11 @@ namespace UnityEngine
     {
         public bool isKinematic;
         public float gravityScale = 1f;
-        public float mass = 1f;
         public Vector2 velocity;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
-            velocity += mode == ForceMode2D.Impulse ? force / mass : force / mass * Time.deltaTime;
+            velocity += mode == ForceMode2D.Impulse ? force : force * Time.deltaTime;
         }
 
         internal override void EngineUpdate()
