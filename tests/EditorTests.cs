@@ -149,12 +149,14 @@ namespace Tests
             Commands.Click("Delete Note");
             Frames(0.1f);
             Assert.DoesNotContain("b@0", Saved("notes"));
+            Assert.Equal(2 / 1.125f, MapManager.LoadMapInfo("notes").difficulty, 3);
 
             Commands.Click("Reset Map");
             Frames(0.2f);
             Commands.Click("Yes");
             Frames(0.2f);
             Assert.Empty(Saved("notes"));
+            Assert.Equal(0f, MapManager.LoadMapInfo("notes").difficulty);
             Assert.Equal(0, recorder.timeLine.childCount);
 
             Commands.Click("Exit Editor");

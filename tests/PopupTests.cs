@@ -30,6 +30,15 @@ namespace Tests
             Assert.Equal(0, yes);
             Assert.Equal(1, no);
             Assert.Null(Object.FindObjectOfType<Popup>());
+
+            Object.FindObjectOfType<PopupManager>().InstantiatePopup("Again", "Text",
+                new[] { new NotificationButton("No", noEvent) }, new Vector2(640, 320));
+            Frames(0.2f);
+            Commands.Click("No");
+            Frames(0.2f);
+            Assert.Equal(2, no);
+            Assert.Null(Object.FindObjectOfType<Popup>());
+            Assert.DoesNotContain("MissingReferenceException", errors.ToString());
         }
 
         [Fact]

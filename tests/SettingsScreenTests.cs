@@ -219,27 +219,36 @@ namespace Tests
         }
 
         [Fact]
-        public void AltWheelChangesTheMusicVolumeAndShowsItForAWhile()
+        public void AltWheelOpensTheOverlayOnTheAppliedVolumesThenChangesTheMusicVolume()
         {
-            StartGame();
-            Frames(2.6f);
+            OpenSettings();
+            Commands.Click("Audio");
+            Commands.Slide("Music", 0.3f);
+            Commands.Slide("SFX", 0.7f);
+            Commands.Click("Apply");
+            Commands.Click("Back");
+            Frames(0.8f);
             VolumeManager volume = Object.FindObjectOfType<VolumeManager>();
             Assert.False(volume.panel.activeSelf);
             UnityEngine.Input.Hold(KeyCode.LeftAlt);
-            UnityEngine.Input.Scroll(-2);
+            UnityEngine.Input.Scroll(3);
+            Frames(0.1f);
+            Assert.True(volume.panel.activeSelf);
+            Assert.Equal(0.3f, volume.musicVol.value, 3);
+            Assert.Equal("70", volume.sfxText.text);
+            UnityEngine.Input.Scroll(2);
             Frames(0.1f);
             UnityEngine.Input.Release(KeyCode.LeftAlt);
-            Assert.Equal(0.3f, volume.musicVol.value, 3);
-            Assert.True(volume.panel.activeSelf);
-            Assert.Equal(0.3f, SettingsManager.LoadUserSettings().musicVol, 3);
+            Assert.Equal(0.5f, volume.musicVol.value, 3);
+            Assert.Equal(0.5f, SettingsManager.LoadUserSettings().musicVol, 3);
+            Assert.Equal(0.7f, SettingsManager.LoadUserSettings().sfxVol, 3);
             Frames(2.5f);
             Assert.False(volume.panel.activeSelf);
 
             Commands.Click("Settings");
             Frames(0.8f);
             Settings settings = Object.FindObjectOfType<Settings>();
-            Assert.Equal(0.3f, settings.musicSlider.value, 3);
-            Assert.Equal("30", settings.musicText.text);
+            Assert.Equal("50", settings.musicText.text);
             Assert.False(settings.applyButton.activeSelf);
         }
 

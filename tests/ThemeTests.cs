@@ -72,6 +72,8 @@ namespace Tests
             Assert.Equal("shared", ThemeManager.LoadThemeNameAndExtractThemeFromFile("shared.zip"));
             ThemeInfo imported = ThemeManager.LoadThemeInfo("shared");
             Assert.True(File.Exists(ThemePaths.GetBackgroundPath(imported)));
+            Assert.True(File.Exists(ThemePaths.GetThemeResourceFullPath("shared",
+                imported.resourceOverride.audioOverride.hitSound.audioPath)));
         }
 
         [Fact]

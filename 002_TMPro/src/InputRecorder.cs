@@ -485,6 +485,7 @@ public class InputRecorder : MonoBehaviour
             this.inputs.inputs.Remove(input);
             // Saves once per removed input; with nothing to remove nothing is written.
             mapInfo.SaveInputs(this.inputs);
+            mapInfo.difficulty = SoldeNix.MapManager.CalculateMapDifficulty(mapInfo);
             SoldeNix.MapManager.SaveMapInfo(mapInfo);
         }
     }
@@ -632,9 +633,10 @@ public class InputRecorder : MonoBehaviour
         {
             Destroy(child.transform.gameObject);
         }
-        // Inputs are cleared and saved, but map info difficulty is not recalculated here.
         inputs.inputs.Clear();
         mapInfo.SaveInputs(inputs);
+        mapInfo.difficulty = SoldeNix.MapManager.CalculateMapDifficulty(mapInfo);
+        SoldeNix.MapManager.SaveMapInfo(mapInfo);
         song.Stop();
         if (recording)
         {

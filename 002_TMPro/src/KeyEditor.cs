@@ -95,8 +95,8 @@ public class KeyEditor : MonoBehaviour
                     inputRecorder.inputs.inputs[index].time = currentPositionInTense;
                     GetComponent<KeyAnimations>().time = currentPositionInTense;
                     inputRecorder.mapInfo.SaveInputs(inputRecorder.inputs);
-                    SoldeNix.MapManager.SaveMapInfo(inputRecorder.mapInfo);
                     inputRecorder.mapInfo.difficulty = SoldeNix.MapManager.CalculateMapDifficulty(inputRecorder.mapInfo);
+                    SoldeNix.MapManager.SaveMapInfo(inputRecorder.mapInfo);
 
                     inputRecorder.inputs.Sort();
 
@@ -230,6 +230,7 @@ public class KeyEditor : MonoBehaviour
         inputRecorder.inputs.inputs.Remove(inputRecorder.inputs.inputs[index]);
         inputRecorder.inputsToSpawn.RemoveAt(index);
         inputRecorder.mapInfo.SaveInputs(inputRecorder.inputs);
+        inputRecorder.mapInfo.difficulty = SoldeNix.MapManager.CalculateMapDifficulty(inputRecorder.mapInfo);
         SoldeNix.MapManager.SaveMapInfo(inputRecorder.mapInfo);
         inputRecorder.inputs.Sort();
         

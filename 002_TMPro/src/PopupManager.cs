@@ -50,9 +50,9 @@ public class PopupManager : MonoBehaviour
             // Assumes the button prefab's third child holds the label text; a different prefab
             // layout breaks this.
             k.transform.GetChild(2).GetComponent<TMP_Text>().text = buttons[i].text;
-            // Replaces the event object, so the listener Popup adds in Start goes onto the
-            // caller's UnityEvent and stays on it.
-            k.GetComponent<CustomButton>().ev = buttons[i].ev;
+            // The button keeps an event of its own that invokes the caller's, so the listener
+            // Popup adds in Start goes with the button.
+            k.GetComponent<CustomButton>().ev.AddListener(buttons[i].ev.Invoke);
         }
     }
 }

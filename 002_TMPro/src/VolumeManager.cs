@@ -121,14 +121,13 @@ public class VolumeManager : MonoBehaviour
     {
         active = true;
         t = 0f;
-        // Saved on every change, not only when the panel closes, and before OpenPanel reads the
-        // stored values back into the sliders.
-        userSettings.musicVol = musicVolume;
-        userSettings.sfxVol = sfxVolume;
         if(!panel.active)
         {
             OpenPanel(panel);
         }
+        // Saved on every change, not only when the panel closes.
+        userSettings.musicVol = musicVolume;
+        userSettings.sfxVol = sfxVolume;
 
         SettingsManager.SaveUserSettings(userSettings);
     }

@@ -361,12 +361,7 @@ namespace DalsaVia {
 
             string newThemeFilePath = ThemePaths.GetThemePath(themeInfo.themeName);
 
-            Directory.CreateDirectory(newThemeFilePath);
-
-            foreach (string file in Directory.EnumerateFiles(tempPath)) {
-                File.Move(file,
-                    newThemeFilePath + "/" + Path.GetFileName(file));
-            }
+            Selroto.Other.CopyDirectory(tempPath, newThemeFilePath);
 
             return themeInfo.themeName;
         }
