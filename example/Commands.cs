@@ -103,8 +103,8 @@ public static class Commands
     }
 
     // Component[label].Method argument: a public method of the active component, the one whose
-    // object shows label when one is given. The argument is a number, text, or the name of the
-    // component's field that holds the object to pass.
+    // object shows label when one is given. The argument is a number, text, a hex colour, or the
+    // name of the component's field that holds the object to pass.
     public static void Call(string command)
     {
         Match m = Regex.Match(command, @"^(\w+)(?:\[(.*?)\])?\.(\w+)(?:\s+(.*))?$");
@@ -135,6 +135,10 @@ public static class Commands
         if (type.IsPrimitive)
         {
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        }
+        if (type == typeof(Color))
+        {
+            return DalsaVia.ThemeManager.HexToColor(text);
         }
         FieldInfo field = target.GetType().GetField(text, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
         return field.GetValue(target);

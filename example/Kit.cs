@@ -113,7 +113,9 @@ public static class Kit
         GameObject go = Node(name, parent);
         go.AddComponent<Image>();
         go.AddComponent<ChangeUiColor>().boxColor = true;
-        return go.AddComponent<TMP_InputField>();
+        TMP_InputField field = go.AddComponent<TMP_InputField>();
+        Bind(field.onValueChanged, Sound(go, PlayRandomSound.SoundType.type), "PlaySound");
+        return field;
     }
 
     // A switch whose animator shows its state, flipped by method on target.

@@ -317,6 +317,7 @@ public static class MainMenuScene
         s.presetButtonPref = PresetPrefab();
         Kit.Button("Close Presets", s.presetsPanel.transform, s, "ClosePanel2", s.presetsPanel);
         s.themeBackButton = Kit.Key(s.presetsPanel, KeyCode.Escape, s, "ClosePanel2", s.presetsPanel);
+        s.themeBackButton.bttns = new[] { s.backButton };
 
         s.exportPanel = Kit.Panel("Export", theme.parent, false);
         Kit.Button("Export Theme", theme, s, "OpenPanel2", s.exportPanel);
@@ -380,8 +381,8 @@ public static class MainMenuScene
         s.passwordInput = Kit.Field("Password", panel);
         s.loginButton = Kit.Button("Log In", panel, s, "LoginToLastFM").gameObject;
         s.logoutButton = Kit.Button("Log Out", panel, s, "LogoutLastFMPopup").gameObject;
-        s.usernameText = Kit.Text("Signed In As", panel);
-        s.profileImage = Kit.Add<RawImage>("Profile Picture", panel);
+        s.usernameText = Kit.Text("Signed In As", s.logoutButton.transform);
+        s.profileImage = Kit.Add<RawImage>("Profile Picture", s.logoutButton.transform);
         s.loadingIcon = Kit.Image("Profile Loading", panel, ChangeResource.Resource.loading_circle).gameObject;
         s.loadingIcon.SetActive(false);
         s.scrobbleToggleAnim = Kit.Toggle("Scrobble", panel, s, "ToggleScrobble");

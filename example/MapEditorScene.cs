@@ -102,7 +102,8 @@ public static class MapEditorScene
         return Host.Prefab(go);
     }
 
-    // A note: its button (child 0), key text (1) and key icon (2), then its menu and sounds.
+    // A note: its button (child 0), key text (1) and key icon (2), then its menu and sounds. A
+    // right-click anywhere on the note opens its menu.
     static GameObject NotePrefab()
     {
         GameObject go = Kit.Node("Note", null);
@@ -112,7 +113,7 @@ public static class MapEditorScene
         KeyEditor edit = go.AddComponent<KeyEditor>();
         go.AddComponent<OldVisibilityController>();
         Button button = Kit.Button("Note Button", go.transform, edit, "ToggleMenu");
-        Kit.Bind(button.gameObject.AddComponent<UiOnClick>().rightClickEvent, edit, "ToggleMenu");
+        Kit.Bind(go.AddComponent<UiOnClick>().rightClickEvent, edit, "ToggleMenu");
         button.transform.Find("Label").GetComponent<TMP_Text>().text = "";
         note.noteImage = button.GetComponent<Image>();
         note.noteText = Kit.Text("Key", go.transform, "", true);

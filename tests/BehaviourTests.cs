@@ -35,11 +35,11 @@ namespace Tests
             Frames(0.2f);
             Assert.Null(Find<AudioSource>("Sound(Clone)"));
 
-            EventSystem.current.PointerEnter(Find<Button>("Back").gameObject);
+            EventSystem.current.PointerEnter(Find<Button>("Back").transform.Find("Label").gameObject);
             Assert.Same(resources.hover, Find<AudioSource>("Sound(Clone)").clip);
-            PlayRandomSound type = Kit.Sound(new GameObject("Keyboard"), PlayRandomSound.SoundType.type);
+            Kit.Field("Keyboard", null);
             Host.Frame();
-            type.PlaySound();
+            Commands.Type("Keyboard a");
             Assert.Contains(Object.FindObjectsOfType<AudioSource>().Last().clip, resources.typeSounds);
         }
 

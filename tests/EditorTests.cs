@@ -127,7 +127,7 @@ namespace Tests
             Frames(0.1f);
             Assert.Equal(new[] { "b@0", "a@0.5", "Any@1.125" }, Saved("notes"));
 
-            Note("a").ToggleMenu();
+            Commands.Click("a", true);
             Frames(0.1f);
             Commands.Click("Move");
             UnityEngine.Input.MoveMouse(new Vector3((1.5f / (5 * 16f / 9) + 1) / 2 * 1920, 540, 0));

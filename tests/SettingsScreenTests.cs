@@ -91,7 +91,7 @@ namespace Tests
             FlexibleColorPicker button = Find<FlexibleColorPicker>("Button Picker");
             Assert.Equal(ThemeManager.HexToColor("F6C151"), button.color);
 
-            button.color = new Color(0.2f, 0.4f, 0.6f);
+            Commands.Call("FlexibleColorPicker.set_color 336699");
             Assert.True(settings.applyButton.activeSelf);
             Commands.Click("Apply");
             Frames(0.1f);
@@ -183,6 +183,13 @@ namespace Tests
             Frames(0.2f);
             Assert.Empty(ThemeManager.GetThemeNames());
             Assert.Null(Object.FindObjectOfType<PresetButton>());
+            UnityEngine.Input.Press(KeyCode.Escape);
+            Frames(0.8f);
+            Assert.False(settings.presetsPanel.activeSelf);
+            Assert.True(settings.gameObject.activeSelf);
+            UnityEngine.Input.Press(KeyCode.Escape);
+            Frames(0.8f);
+            Assert.Null(Object.FindObjectOfType<Settings>());
         }
 
         [Fact]
@@ -285,6 +292,7 @@ namespace Tests
                 Frames(0.2f);
                 Assert.False(ColorManager.instance.lfm.loggedIn);
                 Assert.True(settings.loginButton.activeSelf);
+                Assert.False(settings.usernameText.gameObject.activeInHierarchy);
             }
         }
     }

@@ -44,14 +44,16 @@ namespace UnityEngine.EventSystems
         }
 
         // Host side: the pointer moves onto target (or off every object when null), then a button
-        // goes down and up on it. Handlers on the target and its parents are reached, as Unity does.
+        // goes down and up on it. A button reaches the first of the target and its parents that
+        // handles it; enter and exit reach each of them up to the parents both objects share, as
+        // Unity does.
         public void PointerEnter(GameObject target)
         {
             PointerEventData data = new PointerEventData(this) { position = Input.mousePosition };
             if (hovered && hovered != target)
-                Send<IPointerExitHandler>(hovered, h => h.OnPointerExit(data));
+                SendUp<IPointerExitHandler>(hovered, target, h => h.OnPointerExit(data));
             if (target && hovered != target)
-                Send<IPointerEnterHandler>(target, h => h.OnPointerEnter(data));
+                SendUp<IPointerEnterHandler>(target, hovered, h => h.OnPointerEnter(data));
             hovered = target;
         }
 
@@ -68,24 +70,44 @@ namespace UnityEngine.EventSystems
         {
             for (Transform t = target.transform; t != null; t = t.parent)
             {
-                T[] handlers = t.gameObject.GetComponents<T>();
-                if (handlers.Length == 0)
-                    continue;
-                foreach (T handler in handlers)
-                {
-                    if (handler is Behaviour b && !b.isActiveAndEnabled)
-                        continue;
-                    try
-                    {
-                        handle(handler);
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
-                }
-                return;
+                if (Handle(t, handle))
+                    return;
             }
+        }
+
+        static void SendUp<T>(GameObject target, GameObject other, Action<T> handle) where T : class
+        {
+            for (Transform t = target.transform; t != null && !Contains(t, other); t = t.parent)
+                Handle(t, handle);
+        }
+
+        static bool Contains(Transform parent, GameObject other)
+        {
+            for (Transform t = other ? other.transform : null; t != null; t = t.parent)
+            {
+                if (t == parent)
+                    return true;
+            }
+            return false;
+        }
+
+        static bool Handle<T>(Transform t, Action<T> handle) where T : class
+        {
+            T[] handlers = t.gameObject.GetComponents<T>();
+            foreach (T handler in handlers)
+            {
+                if (handler is Behaviour b && !b.isActiveAndEnabled)
+                    continue;
+                try
+                {
+                    handle(handler);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+            return handlers.Length > 0;
         }
     }
 }

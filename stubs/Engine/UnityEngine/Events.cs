@@ -2,6 +2,7 @@
 // runtime listeners.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine.Events
@@ -20,12 +21,14 @@ namespace UnityEngine.Events
         {
             if (!target)
                 return;
-            foreach (MethodInfo method in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
+            // A method without parameters takes no argument from any event, as in the inspector's
+            // void mode; one with a parameter is preferred.
+            foreach (MethodInfo method in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).OrderByDescending(m => m.GetParameters().Length))
             {
                 if (method.Name != methodName)
                     continue;
                 int count = method.GetParameters().Length;
-                if (count == 0 && argument == null && !hasDynamic)
+                if (count == 0 && argument == null)
                 {
                     Run(method, new object[0]);
                     return;
