@@ -176,5 +176,9 @@ public static class Commands
         {
             Console.WriteLine(text.name + ": " + text.text.Replace("\n", " / "));
         }
+        foreach (TMP_InputField field in Object.FindObjectsOfType<TMP_InputField>().Where(f => f.text != ""))
+        {
+            Console.WriteLine(field.name + ": " + field.text);
+        }
     }
 }

@@ -6,14 +6,14 @@ using System.Windows.Forms;
 using UnityEngine;
 
 /// <summary>
-/// The start: plays the engine's part. It loads the first scene, runs the frames at 60 per second
-/// and passes on the commands typed on standard input. A blank window lets Windows Forms read Shift
-/// and Caps Lock for the scripts.
+/// The start: plays the engine's part. It loads the first scene, or the one its first argument
+/// names, runs the frames at 60 per second and passes on the commands typed on standard input. A
+/// blank window lets Windows Forms read Shift and Caps Lock for the scripts.
 /// </summary>
 public static class Program
 {
     [STAThread]
-    public static void Main()
+    public static void Main(string[] args)
     {
         Host.Reset();
         Scenes.Register();
@@ -50,7 +50,7 @@ public static class Program
         };
         dialogs.Start();
 
-        Host.LoadScene("Splash");
+        Host.LoadScene(args.Length > 0 ? args[0] : "Splash");
         Stopwatch clock = Stopwatch.StartNew();
         float waitUntil = 0;
         long frames = 0;

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The scenes in build order: a first scene that loads the main menu, as a splash screen would, then
-/// the three scenes the scripts load by name.
+/// The scenes in build order: a first scene that loads the main menu, as a splash screen would, the
+/// three scenes the scripts load by name, then the TextMeshPro samples.
 /// </summary>
 public static class Scenes
 {
@@ -12,5 +12,6 @@ public static class Scenes
         Host.AddScene("Main Menu", MainMenuScene.Build);
         Host.AddScene("Map Editor", MapEditorScene.Build);
         Host.AddScene("Map Player", MapPlayerScene.Build);
+        Host.AddScene("TMP Samples", TmpSamplesScene.Build);
     }
 }

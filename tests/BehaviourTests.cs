@@ -172,39 +172,24 @@ namespace Tests
         [Fact]
         public void TextMeshProSamplesValidateDigitsAndPhoneNumbersAndShowTheSelection()
         {
-            Host.AddScene("Empty", () => { });
-            Host.LoadScene("Empty");
-            TMP_InputField digits = new GameObject("Digits").AddComponent<TMP_InputField>();
-            digits.characterValidation = TMP_InputField.CharacterValidation.CustomValidator;
-            digits.inputValidator = ScriptableObject.CreateInstance<TMP_DigitValidator>();
-            foreach (char c in "a1b2-3")
-                digits.Append(c);
-            Assert.Equal("123", digits.text);
-
-            TMP_InputField phone = new GameObject("Phone").AddComponent<TMP_InputField>();
-            phone.characterValidation = TMP_InputField.CharacterValidation.CustomValidator;
-            phone.inputValidator = ScriptableObject.CreateInstance<TMP_PhoneNumberValidator>();
-            string[] steps = "1234567890x".Select(c => { phone.Append(c); return phone.text; }).ToArray();
+            Host.LoadScene("TMP Samples");
+            Host.Frame();
+            Commands.Type("Digits a1b2-3");
+            Assert.Equal("123", Find<TMP_InputField>("Digits").text);
+            TMP_InputField phone = Find<TMP_InputField>("Phone");
+            string[] steps = "1234567890x".Select(c => { Commands.Type("Phone " + c); return phone.text; }).ToArray();
             Assert.Equal("(1", steps[0]);
             Assert.Equal("(123) ", steps[2]);
             Assert.Equal("(123) 456-", steps[5]);
             Assert.Equal("(123) 456-7890", steps[10]);
 
-            GameObject go = new GameObject("Dropdowns");
-            DropdownSample sample = go.AddComponent<DropdownSample>();
-            TextMeshProUGUI label = go.AddComponent<TextMeshProUGUI>();
-            TMP_Dropdown plain = new GameObject("Plain").AddComponent<TMP_Dropdown>();
-            TMP_Dropdown withPlaceholder = new GameObject("With Placeholder").AddComponent<TMP_Dropdown>();
-            typeof(DropdownSample).GetField("text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(sample, label);
-            typeof(DropdownSample).GetField("dropdownWithoutPlaceholder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(sample, plain);
-            typeof(DropdownSample).GetField("dropdownWithPlaceholder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(sample, withPlaceholder);
-            withPlaceholder.value = -1;
-            sample.OnButtonClick();
-            Assert.Equal("Error: Please make a selection", label.text);
-            plain.value = 2;
-            withPlaceholder.value = 1;
-            sample.OnButtonClick();
-            Assert.Equal("Selected values:\n2 - 1", label.text);
+            TMP_Text selection = Find<TMP_Text>("Selection");
+            Commands.Click("Show");
+            Assert.Equal("Error: Please make a selection", selection.text);
+            Commands.Call("TMP_Dropdown[Options].set_value 2");
+            Commands.Call("TMP_Dropdown[Placeholder].set_value 1");
+            Commands.Click("Show");
+            Assert.Equal("Selected values:\n2 - 1", selection.text);
         }
     }
 }
