@@ -344,26 +344,30 @@ namespace DalsaVia {
         public static string LoadThemeNameAndExtractThemeFromFile(string themeFilename) {
             string tempPath = Path.GetTempPath() + "/" + Path.GetRandomFileName();
             Directory.CreateDirectory(tempPath);
-            ZipFile.ExtractToDirectory(themeFilename, tempPath);
+            try {
+                ZipFile.ExtractToDirectory(themeFilename, tempPath);
 
-            ThemeInfo themeInfo = Selroto.Json.DeserializeFromFile<ThemeInfo>(tempPath + "/" +
-                ThemePaths.themeInfoFilename);
+                ThemeInfo themeInfo = Selroto.Json.DeserializeFromFile<ThemeInfo>(tempPath + "/" +
+                    ThemePaths.themeInfoFilename);
 
-            if (!IsDirectChildOfThemesFolder(themeInfo.themeName)) {
-                throw new Exception("Theme name `" + themeInfo.themeName +
-                                    "` is not a valid folder name");
+                if (!IsDirectChildOfThemesFolder(themeInfo.themeName)) {
+                    throw new Exception("Theme name `" + themeInfo.themeName +
+                                        "` is not a valid folder name");
+                }
+
+                if (Directory.Exists(ThemePaths.GetThemePath(themeInfo.themeName))) {
+                    throw new Exception("Theme with name `" + themeInfo.themeName +
+                                        "` already exists");
+                }
+
+                string newThemeFilePath = ThemePaths.GetThemePath(themeInfo.themeName);
+
+                Selroto.Other.CopyDirectory(tempPath, newThemeFilePath);
+
+                return themeInfo.themeName;
+            } finally {
+                Directory.Delete(tempPath, true);
             }
-
-            if (Directory.Exists(ThemePaths.GetThemePath(themeInfo.themeName))) {
-                throw new Exception("Theme with name `" + themeInfo.themeName +
-                                    "` already exists");
-            }
-
-            string newThemeFilePath = ThemePaths.GetThemePath(themeInfo.themeName);
-
-            Selroto.Other.CopyDirectory(tempPath, newThemeFilePath);
-
-            return themeInfo.themeName;
         }
 
         private static bool IsDirectChildOfThemesFolder(string themeName) {
