@@ -262,10 +262,6 @@ public static class MainMenuScene
         s.sfxText = Kit.Text("SFX Value", audio);
         s.musicGroup = musicGroup;
         s.sfxGroup = sfxGroup;
-        foreach (Slider slider in new[] { s.fpsCapSlider, s.saturationSlider, s.musicSlider, s.sfxSlider })
-        {
-            Kit.Bind(slider.onValueChanged, s.applyButton, "SetActive", true);
-        }
 
         ThemePanel(s, s.panels[3].transform);
         LastFmPanel(s, s.panels[4].transform);

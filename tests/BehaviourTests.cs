@@ -117,6 +117,13 @@ namespace Tests
             Assert.False(scroll.active);
             other.SetActive(false);
             Assert.True(scroll.active);
+            GameObject empty = Kit.Node("Empty Scroll", null);
+            ScrollRect emptyList = empty.AddComponent<ScrollRect>();
+            emptyList.content = (RectTransform)Kit.Node("Empty Content", empty.transform).transform;
+            empty.AddComponent<SmoothScroll>();
+            EventSystem.current.PointerEnter(empty);
+            Frames(0.1f);
+            Assert.False(float.IsNaN(emptyList.verticalNormalizedPosition));
 
             RotateObject spinner = new GameObject("Spinner").AddComponent<RotateObject>();
             Frames(0.5f);
@@ -135,10 +142,10 @@ namespace Tests
             Host.Frame();
             seen.transform.position = new Vector3(20, 0, 0);
             Host.Frame();
-            Assert.False(seen.GetComponent<SpriteRenderer>().enabled);
+            Assert.True(seen.GetComponent<SpriteRenderer>().forceRenderingOff);
             seen.transform.position = Vector3.zero;
             Host.Frame();
-            Assert.False(seen.GetComponent<SpriteRenderer>().enabled);
+            Assert.False(seen.GetComponent<SpriteRenderer>().forceRenderingOff);
         }
 
         [Fact]

@@ -192,11 +192,12 @@ namespace Tests
             Host.Frame();
             Assert.Equal(8f, Camera.main.orthographicSize);
 
-            Commands.Slide("Start Time", 0);
+            Commands.Slide("Start Time", 0.125f);
             Commands.Click("Start Playing");
             FramesUntil(() => recorder.time > 0.9f);
             Assert.All(Object.FindObjectsOfType<KeyAnimations>(), note => Assert.True(note.hit));
             Commands.Click("Stop Playing");
+            Assert.Equal(0.125f, recorder.song.time);
             Frames(0.1f);
             Assert.Equal(2, recorder.timeLine.childCount);
         }

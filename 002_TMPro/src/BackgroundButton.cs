@@ -28,7 +28,7 @@ public class BackgroundButton : MonoBehaviour
     private IEnumerator GetSpriteFromBackgroundPath(string backgroundPath)
     {
         // The path is read as a local file through a file URL, so it must be absolute.
-        UnityWebRequest request = UnityWebRequestTexture.GetTexture("file://" + backgroundPath);
+        using UnityWebRequest request = UnityWebRequestTexture.GetTexture("file://" + backgroundPath);
         yield return request.SendWebRequest();
         // On a failed or empty load the loading icon stays visible and the preview keeps its old
         // sprite.

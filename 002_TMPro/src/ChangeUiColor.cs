@@ -110,8 +110,8 @@ public class ChangeUiColor : MonoBehaviour, IPointerEnterHandler
             if (shadow)
             {
                 if (GetComponent<Shadow>() != null)
-                    if (GetComponent<Shadow>().effectColor.a != colorMan.shadowAlpha)
-                        GetComponent<Shadow>().effectColor = new Color32((byte)GetComponent<Shadow>().effectColor.r, (byte)GetComponent<Shadow>().effectColor.g, (byte)GetComponent<Shadow>().effectColor.b, (byte)colorMan.shadowAlpha);
+                    if (GetComponent<Shadow>().effectColor.a != colorMan.shadowAlpha / 255f)
+                        GetComponent<Shadow>().effectColor = new Color(GetComponent<Shadow>().effectColor.r, GetComponent<Shadow>().effectColor.g, GetComponent<Shadow>().effectColor.b, colorMan.shadowAlpha / 255f);
             }
             // The user theme's buttonGradient decides whether the Image is shown. When shown, it
             // takes textColor2 at alpha 65 (65/255 ≈ 25% opacity). When hidden, its colour is left

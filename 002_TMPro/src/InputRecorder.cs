@@ -84,6 +84,8 @@ public class InputRecorder : MonoBehaviour
 
     private int tpTickToSpawn;
 
+    private FileSystemWatcher fileSystemWatcher;
+
     [HideInInspector]
     public bool editingKey;
     private float keyHoldTime;
@@ -427,7 +429,7 @@ public class InputRecorder : MonoBehaviour
 
     private void CreateFileWatcher(string path)
     {
-        FileSystemWatcher fileSystemWatcher = new FileSystemWatcher
+        fileSystemWatcher = new FileSystemWatcher
         {
             Path = path,
             NotifyFilter = NotifyFilters.LastAccess | NotifyFilters.LastWrite | NotifyFilters.DirectoryName,
@@ -438,6 +440,11 @@ public class InputRecorder : MonoBehaviour
         fileSystemWatcher.Deleted += OnChanged;
 
         fileSystemWatcher.EnableRaisingEvents = true;
+    }
+
+    private void OnDestroy()
+    {
+        fileSystemWatcher?.Dispose();
     }
 
     /// <summary>
@@ -525,6 +532,7 @@ public class InputRecorder : MonoBehaviour
             // recording began.
             SetStartTime(startTimeSlider.value);
             time = startTimeSlider.value;
+            song.time = startTimeSlider.value;
             startTimeSlider.gameObject.SetActive(true);
         }
         else
@@ -579,6 +587,7 @@ public class InputRecorder : MonoBehaviour
             SpawnInputs();
             SetStartTime(startTimeSlider.value);
             time = startTimeSlider.value;
+            song.time = startTimeSlider.value;
             startTimeSlider.gameObject.SetActive(true);
         }
         else
@@ -714,6 +723,12 @@ public class InputRecorder : MonoBehaviour
             ToggleRecording(recordButtonText);
         }
         editingKey = false;
+        // The map's background was made in SetBackground, so it is released here.
+        if (background.sprite != defaultBackground)
+        {
+            Destroy(background.sprite.texture);
+            Destroy(background.sprite);
+        }
         background.sprite = defaultBackground;
         inEditor = false;
         FindObjectOfType<ColorManager>().rpc.OnMenuEnter();
@@ -863,7 +878,7 @@ public class InputRecorder : MonoBehaviour
         OpenFileBrowserImage((string path) => {
             backgroundPath = path;
             backgroundFileName.text = Path.GetFileName(path);
-            if(!FindObjectOfType<ColorManager>().userSettings.systemCursor) UnityEngine.Cursor.visible = true;
+            if(!FindObjectOfType<ColorManager>().userSettings.systemCursor) UnityEngine.Cursor.visible = false;
         });
 
     }
@@ -888,7 +903,7 @@ public class InputRecorder : MonoBehaviour
         OpenFileBrowserSong((string path) => {
             audioPath = path;
             audioFileName.text = Path.GetFileName(path);
-            if(!FindObjectOfType<ColorManager>().userSettings.systemCursor) UnityEngine.Cursor.visible = true;
+            if(!FindObjectOfType<ColorManager>().userSettings.systemCursor) UnityEngine.Cursor.visible = false;
         });
     }
 

@@ -135,9 +135,8 @@ public class KeyEditor : MonoBehaviour
                     inputRecorder.inputs.inputs[index].key = keyCodeString;
                     
                     inputRecorder.mapInfo.SaveInputs(inputRecorder.inputs);
-                    SoldeNix.MapManager.SaveMapInfo(inputRecorder.mapInfo);
-
                     inputRecorder.mapInfo.difficulty = SoldeNix.MapManager.CalculateMapDifficulty(inputRecorder.mapInfo);
+                    SoldeNix.MapManager.SaveMapInfo(inputRecorder.mapInfo);
 
                     // Key names longer than one character are shown as a sprite, and the text
                     // child is hidden.

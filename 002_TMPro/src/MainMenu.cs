@@ -126,10 +126,11 @@ public class MainMenu : MonoBehaviour
                 rm = FindObjectOfType<ResourceManager>();
                 // The bounds test comes first, and || short-circuits, so menuSongs[rand] is only
                 // indexed while rand is in range. A clip that no longer matches the slot also
-                // counts as a changed list.
-                if (rand + 1 > rm.menuSongs.Count 
+                // counts as a changed list. An empty list, while a reload refills it, keeps the
+                // current song.
+                if (rm.menuSongs.Count > 0 && (rand + 1 > rm.menuSongs.Count 
                     || rm.menuSongs[rand] == null
-                    || song.clip != rm.menuSongs[rand])
+                    || song.clip != rm.menuSongs[rand]))
                 {
                     loadedSong = false;
                     if (rm.menuSongs.Count <= 1)

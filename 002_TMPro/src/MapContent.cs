@@ -69,7 +69,7 @@ public class MapContent : MonoBehaviour
 
     IEnumerator GetAndSetImage(string path)
     {
-        UnityWebRequest request = UnityWebRequestTexture.GetTexture("file://" + path);
+        using UnityWebRequest request = UnityWebRequestTexture.GetTexture("file://" + path);
         yield return request.SendWebRequest();
         if (request.isNetworkError || request.isHttpError)
         {

@@ -235,7 +235,7 @@ public class MapPlayer : MonoBehaviour
     private void Update() {
         // Eases the bar toward time / length; at 20 * deltaTime it closes about a third of the gap
         // per frame at 60 fps.
-        progressSlider.fillAmount = Mathf.Lerp(progressSlider.fillAmount, time / length, 20f * Time.deltaTime);
+        progressSlider.fillAmount = Mathf.Lerp(progressSlider.fillAmount, length > 0 ? time / length : 0f, 20f * Time.deltaTime);
 
         if(started == true && FindObjectOfType<ColorManager>().backgroundShake == true) {
             beatTime += Time.deltaTime;

@@ -1,20 +1,20 @@
 using UnityEngine;
 
 /// <summary>
-/// Hides the renderer off camera. Unity stops calling OnBecameVisible on a disabled renderer, so
-/// the disable may not reverse.
+/// Hides the renderer off camera. Rendering is forced off rather than the renderer disabled,
+/// because Unity stops calling OnBecameVisible on a disabled renderer.
 /// </summary>
 public class OffscreenVis : MonoBehaviour
 {
     private void OnBecameVisible() {
         if(GetComponent<Renderer>() != null) {
-            GetComponent<Renderer>().enabled = true;
+            GetComponent<Renderer>().forceRenderingOff = false;
         }
     }
 
     private void OnBecameInvisible() {
         if(GetComponent<Renderer>() != null) {
-            GetComponent<Renderer>().enabled = false;
+            GetComponent<Renderer>().forceRenderingOff = true;
         }
     }
 }

@@ -61,9 +61,7 @@ public class OldVisibilityController : MonoBehaviour
             Plane[] planes = GeometryUtility.CalculateFrustumPlanes(mainCamera);
 
             RectTransform rect = objectCanvas.GetComponent<RectTransform>();
-            // The bounds use the rect's size with no world scale applied, so a scaled canvas is
-            // tested with its unscaled size.
-            var bounds = new Bounds(rect.position, rect.rect.size);
+            var bounds = new Bounds(rect.position, Vector3.Scale(rect.rect.size, rect.lossyScale));
 
             var meow = GeometryUtility.TestPlanesAABB(planes, bounds);
 

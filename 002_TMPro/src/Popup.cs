@@ -20,6 +20,14 @@ public class Popup : MonoBehaviour
             b.GetComponent<CustomButton>().ev.AddListener(ClosePanel);
         }
     }
+    void OnDestroy()
+    {
+        // The listeners go with the popup, so no button calls a destroyed one.
+        foreach(CustomButton b in FindObjectsOfType<CustomButton>())
+        {
+            b.ev.RemoveListener(ClosePanel);
+        }
+    }
 
     public void UpdateText(string tit,string desc)
     {

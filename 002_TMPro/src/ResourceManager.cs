@@ -230,7 +230,7 @@ public class ResourceManager : MonoBehaviour
         {
             // The path is turned into a file URL so that UnityWebRequest reads the image from
             // disk.
-            UnityWebRequest request = UnityWebRequestTexture.GetTexture($"file://{ThemePaths.GetThemeResourceFullPath(themeInfo.themeName, customSprite.imagePath)}");
+            using UnityWebRequest request = UnityWebRequestTexture.GetTexture($"file://{ThemePaths.GetThemeResourceFullPath(themeInfo.themeName, customSprite.imagePath)}");
 
             yield return request.SendWebRequest();
 
@@ -295,9 +295,9 @@ public class ResourceManager : MonoBehaviour
         {
             using UnityWebRequest www = UnityWebRequestMultimedia.GetAudioClip($"{ThemePaths.GetThemeResourceFullPath(themeInfo.themeName, customAudio.audioPath)}", AudioType.WAV);
 
-            yield return www.SendWebRequest();
-
             ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = true;
+
+            yield return www.SendWebRequest();
 
             // A failed load or a null clip leaves the field unchanged and never calls the
             // callback.
@@ -317,9 +317,10 @@ public class ResourceManager : MonoBehaviour
     {
         // The theme info is read again here rather than passed in, so the theme name comes from a
         // fresh load.
-        Font loadedFont = new(ThemePaths.GetThemeResourceFullPath(ThemeManager.LoadUserThemeInfo().themeName, fontName));
+        string fontPath = ThemePaths.GetThemeResourceFullPath(ThemeManager.LoadUserThemeInfo().themeName, fontName);
+        Font loadedFont = new(fontPath);
 
-        if (loadedFont is null)
+        if (!System.IO.File.Exists(fontPath))
         {
             Debug.LogError($"Failed to load font: {fontName}");
             return null;

@@ -130,6 +130,12 @@ public class Settings : MonoBehaviour
         FindObjectOfType<ColorManager>().lfm.LoginStatusChange += LoginStatusChange;
         FindObjectOfType<ColorManager>().lfm.GotProfilePicture += GotProfilePicture;
     }
+    void OnDestroy()
+    {
+        // The Last.fm client outlives this screen, so its handlers are removed with it.
+        ColorManager.instance.lfm.LoginStatusChange -= LoginStatusChange;
+        ColorManager.instance.lfm.GotProfilePicture -= GotProfilePicture;
+    }
     public void UpdatePresets()
     {
         // The list and the buttons are rebuilt from scratch, so calling this again after saving a
@@ -776,11 +782,11 @@ public class Settings : MonoBehaviour
             newBgPath = path;
             newBgFileName.text = Path.GetFileName(path);
 
-            // The cursor is made visible again after the dialog unless the game draws its own
+            // The system cursor is hidden again after the dialog when the game draws its own
             // cursor.
             if(userSettings.systemCursor == false)
             {
-                Cursor.visible = true;
+                Cursor.visible = false;
             }
         });
     }
@@ -796,22 +802,26 @@ public class Settings : MonoBehaviour
         {
             fpsCapText.text = value + "";
         }
+        applyButton.SetActive(true);
     }
     public void OnSaturationValueChange(float value)
     {
         // Saturation is kept as a whole number even though the slider gives floats.
         saturation = (int)value;
         saturationText.text = (int)value + "";
+        applyButton.SetActive(true);
     }
     public void OnMusicValueChange(float value)
     {
         musicVolume = value;
         musicText.text = ((int)(value * 100)) + "";
+        applyButton.SetActive(true);
     }
     public void OnSfxValueChange(float value)
     {
         sfxVolume = value;
         sfxText.text = ((int)(value * 100)) + "";
+        applyButton.SetActive(true);
     }
     public void LoginToLastFM()
     {
@@ -857,7 +867,7 @@ public class Settings : MonoBehaviour
     }
     IEnumerator DownloadImage(string mediaUrl)
     {
-        UnityWebRequest request = UnityWebRequestTexture.GetTexture(mediaUrl);
+        using UnityWebRequest request = UnityWebRequestTexture.GetTexture(mediaUrl);
         yield return request.SendWebRequest();
         if (request.isNetworkError || request.isHttpError)
             Debug.LogError(request.error);

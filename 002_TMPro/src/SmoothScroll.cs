@@ -35,10 +35,15 @@ public class SmoothScroll : MonoBehaviour
 
     private void Update()
     {
-        // Re-read every frame until it is non-zero, because the scroll deltas below divide by it.
+        // Re-read every frame until it is non-zero, because the scroll deltas below divide by it;
+        // until then nothing scrolls.
         if(scroll && contentHeight == 0)
         {
             contentHeight = scrollRect.content.sizeDelta.y;
+        }
+        if(contentHeight == 0)
+        {
+            return;
         }
 
         HandleScrolling();

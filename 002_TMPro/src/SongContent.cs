@@ -46,6 +46,8 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
     public PlayRandomSound selectSound;
     public PlayRandomSound hoverSound;
 
+    private Coroutine smallTick, bigTick;
+
     private void Awake()
     {
         img = GetComponent<Image>();
@@ -121,13 +123,14 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
         byte blue = Convert.ToByte(selected ? colorMan.buttonColor.Substring(4, 2) : "00", 16);
         Color32 color32 = new Color32(red, green, blue, 190);
         img.color = color32;
-        StopCoroutine(UntilSmallTick());
-        StopCoroutine(UntilBigTick());
+        // The running beat chains are stopped through their handles, which each tick renews.
+        if (smallTick != null) StopCoroutine(smallTick);
+        if (bigTick != null) StopCoroutine(bigTick);
         // bpm is nullable, and a null or non-positive bpm starts no beat pulses.
         if (mapInfo.songInfo.bpm > 0)
         {
-            StartCoroutine(UntilSmallTick());
-            StartCoroutine(UntilBigTick());
+            smallTick = StartCoroutine(UntilSmallTick());
+            bigTick = StartCoroutine(UntilBigTick());
         }
     }
 
@@ -163,7 +166,7 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
 
     IEnumerator GetAndSetImage(string path)
     {
-        UnityWebRequest request = UnityWebRequestTexture.GetTexture($"file://{path}");
+        using UnityWebRequest request = UnityWebRequestTexture.GetTexture($"file://{path}");
         yield return request.SendWebRequest();
 
         if (request.isNetworkError || request.isHttpError)
@@ -183,10 +186,10 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
         // Decoded as MPEG. The using block disposes the request when the coroutine finishes.
         using (UnityWebRequest www = UnityWebRequestMultimedia.GetAudioClip(mapInfo.GetAudioURI(), AudioType.MPEG))
         {
+            ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = true;
+
             yield return www.SendWebRequest();
 
-            ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = true;
-            
             if (www.result == UnityWebRequest.Result.Success)
             {
                 AudioClip clip = ((DownloadHandlerAudioClip)www.downloadHandler).audioClip;
@@ -207,7 +210,7 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
 
     void OnEnable()
     {
-        if (!File.Exists(mapInfo.GetBackgroundPath()))
+        if (mapInfo != null && !File.Exists(mapInfo.GetBackgroundPath()))
         {
             Sprite sprite = FindObjectOfType<ColorManager>().background;
             background.sprite = sprite;
@@ -233,12 +236,12 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
             StartCoroutine(StartFade(1f, .25f)); 
             song.Play();
             FindObjectOfType<MapListManager>().vSc.GetComponent<VisualizerScript>().UpdateAudioClip();
-            StopCoroutine(UntilSmallTick());
-            StopCoroutine(UntilBigTick());
+            if (smallTick != null) StopCoroutine(smallTick);
+            if (bigTick != null) StopCoroutine(bigTick);
             if (mapInfo.songInfo.bpm > 0)
             {
-                StartCoroutine(UntilSmallTick());
-                StartCoroutine(UntilBigTick());
+                smallTick = StartCoroutine(UntilSmallTick());
+                bigTick = StartCoroutine(UntilBigTick());
             }
         }
         else
@@ -311,7 +314,7 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
             if (FindObjectOfType<ColorManager>().backgroundShake){
                 FindObjectOfType<MapListManager>().mapBackground.GetComponent<Animator>().SetTrigger("Small");
             }
-            StartCoroutine(UntilSmallTick());
+            smallTick = StartCoroutine(UntilSmallTick());
         }
     }
     /// <summary>
@@ -328,7 +331,7 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
             if (FindObjectOfType<ColorManager>().backgroundShake){
                 FindObjectOfType<MapListManager>().mapBackground.GetComponent<Animator>().SetTrigger("Big");
             }
-            StartCoroutine(UntilBigTick());
+            bigTick = StartCoroutine(UntilBigTick());
         }
     }
 }

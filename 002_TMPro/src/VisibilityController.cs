@@ -25,7 +25,7 @@ public class VisibilityController : MonoBehaviour
             Plane[] frustumPlanes = GeometryUtility.CalculateFrustumPlanes(mainCamera);
 
             RectTransform uiTransform = objectCanvas.GetComponent<RectTransform>();
-            Bounds objectBounds = new Bounds(uiTransform.position, uiTransform.rect.size);
+            Bounds objectBounds = new Bounds(uiTransform.position, Vector3.Scale(uiTransform.rect.size, uiTransform.lossyScale));
 
             // Check if the object is in view of the camera or not
             if (GeometryUtility.TestPlanesAABB(frustumPlanes, objectBounds) && FindObjectOfType<MapPlayer>() != null)

@@ -60,7 +60,9 @@ public class VolumeManager : MonoBehaviour
         {
 
             // Each wheel notch moves the slider by 0.1, and the slider clamps to its own range.
+            // The overlay opens on the stored volumes before the notch is added to them.
             // Clearing once makes the next Settings screen receive fresh values.
+            if (Input.mouseScrollDelta.y != 0) OnSlider();
             musicVol.value += Input.mouseScrollDelta.y * 0.1f;
             once = false;
         }
@@ -88,6 +90,8 @@ public class VolumeManager : MonoBehaviour
 
             if(!once)
             {
+                musicVolume = userSettings.musicVol;
+                sfxVolume = userSettings.sfxVol;
                 FindObjectOfType<Settings>().userSettings = userSettings;
                 FindObjectOfType<Settings>().OnMusicValueChange(musicVolume);
                 FindObjectOfType<Settings>().OnSfxValueChange(sfxVolume);
@@ -96,6 +100,10 @@ public class VolumeManager : MonoBehaviour
                 FindObjectOfType<Settings>().applyButton.SetActive(false);
                 once = true;
             }
+        }
+        else
+        {
+            once = false;
         }
     }
 
@@ -119,9 +127,11 @@ public class VolumeManager : MonoBehaviour
 
     private void OnSlider()
     {
+        // A panel that is hidden or still fading out is opened again.
+        bool closed = !panel.active || !active;
         active = true;
         t = 0f;
-        if(!panel.active)
+        if(closed)
         {
             OpenPanel(panel);
         }
@@ -156,7 +166,7 @@ public class VolumeManager : MonoBehaviour
         IEnumerator no()
         {
             yield return new WaitForSecondsRealtime(.15f);
-            panel.SetActive(false);
+            if(!active) panel.SetActive(false);
 
             yield break;
         }

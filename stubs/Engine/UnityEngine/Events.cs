@@ -82,6 +82,11 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
+        public void RemoveListener(UnityAction call)
+        {
+            listeners.Remove(call);
+        }
+
         public void Invoke()
         {
             foreach (PersistentCall call in persistentCalls.ToArray())

@@ -198,7 +198,8 @@ namespace UnityEngine
             if (!go.activeInHierarchy)
                 yield break;
             yield return go;
-            foreach (Transform child in go.transform.children.ToList())
+            // Children already destroyed in this destruction pass are left out, as Unity does.
+            foreach (Transform child in go.transform.children.Where(c => !c.destroyed).ToList())
             {
                 foreach (GameObject inner in Walk(child.gameObject))
                     yield return inner;

@@ -9,6 +9,7 @@ namespace UnityEngine
         [NonSerialized] bool visible;
 
         public bool enabled { get; set; } = true;
+        public bool forceRenderingOff { get; set; }
 
         // OnBecameVisible and OnBecameInvisible follow the object's position in the main camera's view.
         internal override void EngineUpdate()
