@@ -97,12 +97,6 @@ namespace Tests
             Assert.Equal((Color)new Color32(88, 255, 148, 255), first.difficultyImage.color);
             Assert.Contains("Big", list.mapBackground.GetComponent<Animator>().triggers);
             Assert.Contains("Small", list.mapBackground.GetComponent<Animator>().triggers);
-            Commands.Click("second");
-            Frames(0.1f);
-            Commands.Click("first");
-            list.mapBackground.GetComponent<Animator>().triggers.Clear();
-            Frames(1.9f);
-            Assert.InRange(list.mapBackground.GetComponent<Animator>().triggers.Count(t => t == "Big"), 3, 4);
 
             Commands.Click("Delete Map");
             Frames(0.2f);

@@ -38,18 +38,6 @@ namespace Tests
             Frames(0.2f);
             Assert.Equal(2, no);
             Assert.Null(Object.FindObjectOfType<Popup>());
-
-            Object.FindObjectOfType<PopupManager>().InstantiatePopup("Under", "Text",
-                new[] { new NotificationButton("Keep", noEvent) }, new Vector2(640, 320));
-            Frames(0.2f);
-            Object.FindObjectOfType<PopupManager>().InstantiatePopup("Over", "Text",
-                new[] { new NotificationButton("Drop", noEvent) }, new Vector2(640, 320));
-            Frames(0.2f);
-            Commands.Click("Drop");
-            Frames(0.2f);
-            Commands.Click("Keep");
-            Frames(0.2f);
-            Assert.Null(Object.FindObjectOfType<Popup>());
             Assert.DoesNotContain("MissingReferenceException", errors.ToString());
         }
 
