@@ -318,13 +318,14 @@ public class ResourceManager : MonoBehaviour
         // The theme info is read again here rather than passed in, so the theme name comes from a
         // fresh load.
         string fontPath = ThemePaths.GetThemeResourceFullPath(ThemeManager.LoadUserThemeInfo().themeName, fontName);
-        Font loadedFont = new(fontPath);
 
         if (!System.IO.File.Exists(fontPath))
         {
             Debug.LogError($"Failed to load font: {fontName}");
             return null;
         }
+
+        Font loadedFont = new(fontPath);
 
         // TextMeshPro builds a dynamic font asset from the source font.
         return TMP_FontAsset.CreateFontAsset(loadedFont);
