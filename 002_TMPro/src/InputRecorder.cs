@@ -85,6 +85,7 @@ public class InputRecorder : MonoBehaviour
     private int tpTickToSpawn;
 
     private FileSystemWatcher fileSystemWatcher;
+    private readonly Dictionary<GameObject, Coroutine> panelClosings = new();
 
     [HideInInspector]
     public bool editingKey;
@@ -927,6 +928,8 @@ public class InputRecorder : MonoBehaviour
     {
         // Alpha is set to zero instantly before activation so the panel fades in from invisible.
         FadeMenu(0f, panel.transform, 0f);
+        // A close still waiting to turn the panel off is cancelled.
+        if (panelClosings.TryGetValue(panel, out Coroutine closing)) StopCoroutine(closing);
         panel.SetActive(true);
         FadeMenu(1f, panel.transform, 0.05f);
     }
@@ -938,7 +941,7 @@ public class InputRecorder : MonoBehaviour
         FadeMenu(0f, panel.transform, 0.05f);
         // The panel is deactivated only after the 0.05 s fade finishes; deactivating at once would
         // cut the fade.
-        StartCoroutine(hh());
+        panelClosings[panel] = StartCoroutine(hh());
         IEnumerator hh()
         {
             yield return new WaitForSeconds(0.05f);

@@ -36,6 +36,7 @@ public class MapListManager : MonoBehaviour
     public CallFunctionWithKey backButton;
 
     private Coroutine swapCoroutine;
+    private readonly Dictionary<GameObject, Coroutine> panelClosings = new();
     public float fadeDuration = 0.15f; // Dur√©e du fondu
 
     public Transform loadingPanel;
@@ -62,14 +63,17 @@ public class MapListManager : MonoBehaviour
         if (!loaded)
         {
             yield return new WaitForSeconds(1);
-            bool allLoaded = true;
+            // Stays false while no entry is active, as when the list is still hidden.
+            bool allLoaded = false;
             foreach (SongContent c in FindObjectsOfType<SongContent>())
             {
-                allLoaded = allLoaded && c.loaded;
+                allLoaded = c.loaded;
                 if (!allLoaded) break;
+            }
+            if (allLoaded)
+            {
                 yield return new WaitForSeconds(1);
-                // ShowBeatmaps sets loaded on its first call, so later calls from this loop do
-                // nothing.
+                // ShowBeatmaps sets loaded, so the restarted pass below ends.
                 ShowBeatmaps();
             }
             StartCoroutine(LoadCo());
@@ -254,6 +258,8 @@ public class MapListManager : MonoBehaviour
         // Forces alpha to 0 at once, so the panel fades in from transparent even if it was left
         // visible.
         FadeMenu(0, panel.transform, 0); // Sp√©cifique a cette fonction
+        // A close still waiting to turn the panel off is cancelled.
+        if (panelClosings.TryGetValue(panel, out Coroutine closing)) StopCoroutine(closing);
         panel.SetActive(true); // ACTIVE LE PANEL
         FadeMenu(1, panel.transform, 0.15f); // Les textes apparaissent
     }
@@ -271,7 +277,7 @@ public class MapListManager : MonoBehaviour
             yield return new WaitForSeconds(0.15f);
             panel.SetActive(false); // DESACTIVE LE PANEL
         }
-        StartCoroutine(jj());
+        panelClosings[panel] = StartCoroutine(jj());
     }
 
     void FadeMenu(float alpha, Transform t, float time)
@@ -305,9 +311,8 @@ public class MapListManager : MonoBehaviour
             elapsedTime += Time.deltaTime;
             float t = elapsedTime / fadeDuration;
             Color newColor = initialColor;
-            // The fade-out always starts at alpha 1 rather than the current alpha, so an
-            // interrupted swap jumps back to fully opaque.
-            newColor.a = Mathf.Lerp(1f, 0f, t); // Passe de 100% √† 0%
+            // The fade-out starts at the current alpha, so an interrupted swap fades on from there.
+            newColor.a = Mathf.Lerp(initialColor.a, 0f, t); // Passe de 100% √† 0%
             mapBackground.color = newColor;
             yield return null;
         }

@@ -60,6 +60,11 @@ public class ResourceManager : MonoBehaviour
     /// </summary>
     private bool once = false;
 
+    /// <summary>
+    /// Counts the audio reloads, so a clip from an earlier reload that arrives late is dropped.
+    /// </summary>
+    private int audioLoads;
+
     public delegate void SpriteLoadedFunction(CustomSprite customSprite, Sprite sprite);
 
     private void Awake()
@@ -166,6 +171,7 @@ public class ResourceManager : MonoBehaviour
             // the theme.
             menuSongs.Clear();
             typeSounds.Clear();
+            audioLoads++;
 
             AudioOverride audioOverride = themeInfo.resourceOverride.audioOverride;
 
@@ -289,6 +295,7 @@ public class ResourceManager : MonoBehaviour
         if (customAudio is null)
             return;
 
+        int load = audioLoads;
         StartCoroutine(LoadAudioCD(customAudio));
 
         IEnumerator LoadAudioCD(CustomAudio customAudio)
@@ -299,9 +306,9 @@ public class ResourceManager : MonoBehaviour
 
             yield return www.SendWebRequest();
 
-            // A failed load or a null clip leaves the field unchanged and never calls the
-            // callback.
-            if (www.result == UnityWebRequest.Result.Success)
+            // A failed load, a null clip or a load that a later reload replaced leaves the field
+            // unchanged and never calls the callback.
+            if (www.result == UnityWebRequest.Result.Success && load == audioLoads)
             {
                 AudioClip audioClip = ((DownloadHandlerAudioClip)www.downloadHandler).audioClip;
 

@@ -14,6 +14,7 @@ public class Settings : MonoBehaviour
 {
     public GameObject[] panels;
     private int panelOpen;
+    private readonly Dictionary<GameObject, Coroutine> panelClosings = new();
     public Animator[] panelButton;
     public Slider scrollSpeedSlider;
     public TMP_Text scrollSpeedText;
@@ -736,6 +737,8 @@ public class Settings : MonoBehaviour
     public void OpenPanel2(GameObject panel)
     {
         FadeMenu(0f, panel.transform, 0f);
+        // A close still waiting to turn the panel off is cancelled.
+        if (panelClosings.TryGetValue(panel, out Coroutine closing)) StopCoroutine(closing);
         panel.SetActive(true);
         FadeMenu(1f, panel.transform, 0.15f);
     }
@@ -746,7 +749,7 @@ public class Settings : MonoBehaviour
         FadeMenu(1f, panel.transform, 0f);
         panel.SetActive(true);
         FadeMenu(0f, panel.transform, 0.15f);
-        StartCoroutine(PanelDisabling());
+        panelClosings[panel] = StartCoroutine(PanelDisabling());
         IEnumerator PanelDisabling()
         {
             // Waiting for the 0.15 second fade to finish before deactivating keeps the fade
