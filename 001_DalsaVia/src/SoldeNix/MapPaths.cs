@@ -55,8 +55,8 @@ namespace SoldeNix {
                 return false;
 
             char keyChar = char.Parse(key);
-            if (keyChar < 97 || keyChar > 122) {
-                if (keyChar < 65 || keyChar > 90) {
+            if (keyChar < 'a' || keyChar > 'z') {
+                if (keyChar < 'A' || keyChar > 'Z') {
                     return false;
                 }
             }
