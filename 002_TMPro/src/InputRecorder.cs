@@ -941,8 +941,8 @@ public class InputRecorder : MonoBehaviour
         FadeMenu(0f, panel.transform, 0.05f);
         // The panel is deactivated only after the 0.05 s fade finishes; deactivating at once would
         // cut the fade.
-        panelClosings[panel] = StartCoroutine(hh());
-        IEnumerator hh()
+        panelClosings[panel] = StartCoroutine(PanelDisabling());
+        IEnumerator PanelDisabling()
         {
             yield return new WaitForSeconds(0.05f);
             panel.SetActive(false);

@@ -226,10 +226,10 @@ public class MapListManager : MonoBehaviour
 
     public void ShowBeatmaps()
     {
-        StartCoroutine(dr());
+        StartCoroutine(ShowBeatmapsCo());
     }
 
-    IEnumerator dr()
+    IEnumerator ShowBeatmapsCo()
     {
         if (!loaded)
         {
@@ -272,12 +272,12 @@ public class MapListManager : MonoBehaviour
         panel.SetActive(true);
         FadeMenu(0, panel.transform, 0.15f);
 
-        IEnumerator jj()
+        IEnumerator PanelDisabling()
         {
             yield return new WaitForSeconds(0.15f);
             panel.SetActive(false); // DESACTIVE LE PANEL
         }
-        panelClosings[panel] = StartCoroutine(jj());
+        panelClosings[panel] = StartCoroutine(PanelDisabling());
     }
 
     void FadeMenu(float alpha, Transform t, float time)

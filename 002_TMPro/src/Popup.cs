@@ -47,12 +47,12 @@ public class Popup : MonoBehaviour
     }
     public void ClosePanel()
     {
-        // Snaps to opaque, then fades out over the same 0.15 s that ed() waits before destroying
+        // Snaps to opaque, then fades out over the same 0.15 s that DestroyAfterFade waits before destroying
         // the object.
         FadeMenu(1f, transform, 0f);
         gameObject.SetActive(true);
         FadeMenu(0f, transform, .15f);
-        StartCoroutine(ed());
+        StartCoroutine(DestroyAfterFade());
     }
     void FadeMenu(float alpha, Transform t, float time)
     {
@@ -64,7 +64,7 @@ public class Popup : MonoBehaviour
             graphic.CrossFadeAlpha(alpha, time, true);
         }
     }
-    IEnumerator ed()
+    IEnumerator DestroyAfterFade()
     {
         yield return new WaitForSeconds(.15f);
         Destroy(this.gameObject);

@@ -162,8 +162,8 @@ public class VolumeManager : MonoBehaviour
         FadeMenu(1f, panel.transform, 0f);
         panel.SetActive(true);
         FadeMenu(0f, panel.transform, .15f);
-        StartCoroutine(no());
-        IEnumerator no()
+        StartCoroutine(PanelDisabling());
+        IEnumerator PanelDisabling()
         {
             yield return new WaitForSecondsRealtime(.15f);
             if(!active) panel.SetActive(false);
