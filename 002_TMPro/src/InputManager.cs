@@ -80,11 +80,11 @@ public class InputManager : MonoBehaviour
 
         inputAnim.GetComponent<SpriteRenderer>().color = GetColor(colorManager.textColor);
 
-        woaSprite = resources.perfectHitSprite;
+        perfectSprite = resources.perfectHitSprite;
         goodSprite = resources.goodHitSprite;
         missSprite = resources.missedHitSprite;
 
-        woaColor = GetColor(colorManager.perfectColor);
+        perfectColor = GetColor(colorManager.perfectColor);
         goodColor = GetColor(colorManager.goodColor);
         missColor = GetColor(colorManager.missColor);
     }
@@ -154,16 +154,16 @@ public class InputManager : MonoBehaviour
                 Die();
         }
 
-        foreach (KeyCode byteValue in Enum.GetValues(typeof(KeyCode)))
+        foreach (KeyCode keyCode in Enum.GetValues(typeof(KeyCode)))
         {
             // Single-character KeyCode names, plus Return, Space, CapsLock and both shifts, drive
             // the press and release animation.
-            if (byteValue.ToString().Length <= 1 || byteValue == KeyCode.Return || byteValue == KeyCode.Space || byteValue == KeyCode.CapsLock
-                    || byteValue == KeyCode.LeftShift || byteValue == KeyCode.RightShift)
+            if (keyCode.ToString().Length <= 1 || keyCode == KeyCode.Return || keyCode == KeyCode.Space || keyCode == KeyCode.CapsLock
+                    || keyCode == KeyCode.LeftShift || keyCode == KeyCode.RightShift)
             {
-                if (Input.GetKeyDown(byteValue))
+                if (Input.GetKeyDown(keyCode))
                     inputAnim.SetTrigger("Press");
-                if (Input.GetKeyUp(byteValue))
+                if (Input.GetKeyUp(keyCode))
                     inputAnim.SetTrigger("Release");
             }
         }
@@ -214,8 +214,8 @@ public class InputManager : MonoBehaviour
         if (health <= 0) return;
         map.inputs.inputs.RemoveAt(0);
         map.timeLine.GetChild(0).gameObject.GetComponent<KeyAnimations>().HitNote(false);
-        hitText.GetComponent<SpriteRenderer>().sprite = woaSprite;
-        hitText.GetComponent<SpriteRenderer>().color = woaColor;
+        hitText.GetComponent<SpriteRenderer>().sprite = perfectSprite;
+        hitText.GetComponent<SpriteRenderer>().color = perfectColor;
         hitText.GetComponent<Animator>().SetTrigger("Hit");
         perfects++;
         totalKeys++;
@@ -224,7 +224,7 @@ public class InputManager : MonoBehaviour
         comboText.text = combo.ToString();
         comboText.gameObject.GetComponent<Animator>().SetTrigger("Hit");
         glowAnim.SetTrigger("Hit");
-        glowAnim.GetComponent<SpriteRenderer>().color = woaColor;
+        glowAnim.GetComponent<SpriteRenderer>().color = perfectColor;
         cameraAnim.SetTrigger("Hit");
     }
 
@@ -393,11 +393,11 @@ public class InputManager : MonoBehaviour
     //sprites
     public GameObject hitText;
     public Animator cameraAnim;
-    private Sprite woaSprite;
+    private Sprite perfectSprite;
     private Sprite goodSprite;
     private Sprite missSprite;
     //colors
-    private Color woaColor;
+    private Color perfectColor;
     private Color goodColor;
     private Color missColor;
 }

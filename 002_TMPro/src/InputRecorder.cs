@@ -772,8 +772,8 @@ public class InputRecorder : MonoBehaviour
         {
             return;
         }
-        Sprite images = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), Vector2.one * 0.5f);
-        background.sprite = images;
+        Sprite sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), Vector2.one * 0.5f);
+        background.sprite = sprite;
     }
 
     private Texture2D LoadTextureFromFile()

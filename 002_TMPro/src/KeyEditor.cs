@@ -59,7 +59,7 @@ public class KeyEditor : MonoBehaviour
             {
                 CancelMoving();
             }
-            if (((Input.GetMouseButtonDown(0)) || (Input.GetMouseButtonUp(1))))
+            if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonUp(1))
             {
                 // Move() resets t to 0. This delay stops the same click that chose Move from
                 // dropping the note straight away.
@@ -73,27 +73,27 @@ public class KeyEditor : MonoBehaviour
                     
                     // Converts world x to song time using the timeline at x = -4.5. For example, x
                     // = -0.5, scrollSpeed 4 and time 10 give 4/4 + 10 = 11 s.
-                    var currentPositionInTense = (currentPositionOfNoteX - timeLineX) / inputRecorder.scrollSpeed + inputRecorder.time;
+                    var noteTime = (currentPositionOfNoteX - timeLineX) / inputRecorder.scrollSpeed + inputRecorder.time;
 
-                    var c = inputRecorder.mapInfo.songInfo.bpm;
+                    var bpm = inputRecorder.mapInfo.songInfo.bpm;
                     
-                    if (c != null && (float)c > 0)
+                    if (bpm != null && (float)bpm > 0)
                     {
                         // Snaps to the nearest beat subdivision. At 120 bpm with multiplier 2 the
                         // interval is 0.25 s, so 1.37 s rounds to 5 × 0.25 = 1.25 s. A null or
                         // non-positive bpm leaves the time unsnapped.
-                        var bpmInterval = 60 / ((float)c * inputRecorder.mapInfo.songInfo.bpmTickMultiplier);
+                        var bpmInterval = 60 / ((float)bpm * inputRecorder.mapInfo.songInfo.bpmTickMultiplier);
                         
-                        var wholeSecond = Mathf.RoundToInt(currentPositionInTense / bpmInterval) * bpmInterval;
+                        var snappedTime = Mathf.RoundToInt(noteTime / bpmInterval) * bpmInterval;
                         
-                        var positionFromWholeSecond = inputRecorder.timeLine.position.x + wholeSecond * inputRecorder.scrollSpeed;
-                        transform.position = new Vector3(positionFromWholeSecond, 0, 0);
+                        var snappedPositionX = inputRecorder.timeLine.position.x + snappedTime * inputRecorder.scrollSpeed;
+                        transform.position = new Vector3(snappedPositionX, 0, 0);
 
-                        currentPositionInTense = wholeSecond;
+                        noteTime = snappedTime;
                     }
                     
-                    inputRecorder.inputs.inputs[index].time = currentPositionInTense;
-                    GetComponent<KeyAnimations>().time = currentPositionInTense;
+                    inputRecorder.inputs.inputs[index].time = noteTime;
+                    GetComponent<KeyAnimations>().time = noteTime;
                     inputRecorder.mapInfo.SaveInputs(inputRecorder.inputs);
                     inputRecorder.mapInfo.difficulty = SoldeNix.MapManager.CalculateMapDifficulty(inputRecorder.mapInfo);
                     SoldeNix.MapManager.SaveMapInfo(inputRecorder.mapInfo);
@@ -314,8 +314,8 @@ public class KeyEditor : MonoBehaviour
         inputRecorder.backButtonEditor.enabled = true;
 
         float time = GetComponent<KeyAnimations>().time;
-        var currentPositionInTense = inputRecorder.timeLine.position.x + time * inputRecorder.scrollSpeed;
-        transform.position = new Vector3(currentPositionInTense, 0, 0);
+        var positionX = inputRecorder.timeLine.position.x + time * inputRecorder.scrollSpeed;
+        transform.position = new Vector3(positionX, 0, 0);
     }
 
     /// <summary>

@@ -63,17 +63,17 @@ public class OldVisibilityController : MonoBehaviour
             RectTransform rect = objectCanvas.GetComponent<RectTransform>();
             var bounds = new Bounds(rect.position, Vector3.Scale(rect.rect.size, rect.lossyScale));
 
-            var meow = GeometryUtility.TestPlanesAABB(planes, bounds);
+            var visible = GeometryUtility.TestPlanesAABB(planes, bounds);
 
-            objectCanvas.enabled = meow;
+            objectCanvas.enabled = visible;
 
             if(keyAnims.hit == false) {
-                keyAnims.enabled = meow;
+                keyAnims.enabled = visible;
             }
             
-            keyEdit.enabled = meow;
+            keyEdit.enabled = visible;
 
-            if(meow == false && GetComponent<KeyEditor>().menu.active == true) {
+            if(visible == false && GetComponent<KeyEditor>().menu.active == true) {
                 GetComponent<KeyEditor>().ToggleMenu();
             }
         }

@@ -305,10 +305,10 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
     {
         if (mapInfo.songInfo.bpm > 0 && selected)
         {
-            float num = (float)mapInfo.songInfo.bpm.Value;
-            float multi = (float)mapInfo.songInfo.bpmTickMultiplier;
+            float bpm = mapInfo.songInfo.bpm.Value;
+            float multi = mapInfo.songInfo.bpmTickMultiplier;
             
-            yield return new WaitForSecondsRealtime(((60 / (num * multi))));
+            yield return new WaitForSecondsRealtime(60 / (bpm * multi));
             
             // The shake flag is read on each tick, so toggling it takes effect without a restart.
             if (FindObjectOfType<ColorManager>().backgroundShake){
@@ -324,9 +324,9 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
     {
         if (mapInfo.songInfo.bpm > 0 && selected)
         {
-            float num = (float)mapInfo.songInfo.bpm.Value;
+            float bpm = mapInfo.songInfo.bpm.Value;
             
-            yield return new WaitForSecondsRealtime(60 / num);
+            yield return new WaitForSecondsRealtime(60 / bpm);
             
             if (FindObjectOfType<ColorManager>().backgroundShake){
                 FindObjectOfType<MapListManager>().mapBackground.GetComponent<Animator>().SetTrigger("Big");

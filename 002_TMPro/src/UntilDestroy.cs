@@ -4,7 +4,7 @@ public class UntilDestroy : MonoBehaviour
 {
     public float time;
     public bool audio;
-    private float time2;
+    private float stoppedTime;
 
     // Update is called once per frame
     void Update()
@@ -24,8 +24,8 @@ public class UntilDestroy : MonoBehaviour
             if (!GetComponent<AudioSource>().isPlaying)
             {
                 // This is not reset if playback resumes, so stopped stretches add up.
-                time2 += Time.deltaTime;
-                if (time2 > 0.5f) Destroy(this.gameObject);
+                stoppedTime += Time.deltaTime;
+                if (stoppedTime > 0.5f) Destroy(this.gameObject);
             }
         }
     }
