@@ -133,7 +133,7 @@ public class InputManager : MonoBehaviour
                 smoothPerfect = Mathf.Lerp((float)smoothPerfect, (float)perfects, 1f * Time.unscaledDeltaTime);
                 smoothGood = Mathf.Lerp((float)smoothGood, (float)goods, 1f * Time.unscaledDeltaTime);
                 smoothMisses = Mathf.Lerp((float)smoothMisses, (float)(totalKeys - (perfects + goods)), 1f * Time.unscaledDeltaTime);
-                smoothAccuracy2 = Mathf.Lerp((float)smoothAccuracy2, (float)accuracy, 5f * Time.unscaledDeltaTime); ;
+                smoothAccuracy2 = Mathf.Lerp((float)smoothAccuracy2, (float)accuracy, 5f * Time.unscaledDeltaTime);
 
                 perfectText.text = Math.Round(smoothPerfect, 0).ToString();
                 goodText.text = Math.Round(smoothGood, 0).ToString();
@@ -280,7 +280,7 @@ public class InputManager : MonoBehaviour
 
         // Multi-character keys such as "Any" skip the case check. A press later than goodHitTime
         // but within missHitTime does nothing, and the note waits until it is missed.
-        if (curInput.key.ToString().Length > 1)
+        if (curInput.key.Length > 1)
         {
             if (curDifference <= perfectHitTime)
             {

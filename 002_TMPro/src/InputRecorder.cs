@@ -131,7 +131,7 @@ public class InputRecorder : MonoBehaviour
         {
           // Eases the timeline toward the slider value at rate 10 per second instead of jumping,
           // while neither playing nor recording.
-          smoothTimelinePos = Mathf.Lerp(smoothTimelinePos, (float)startTimeSlider.value, 10f * Time.deltaTime);
+          smoothTimelinePos = Mathf.Lerp(smoothTimelinePos, startTimeSlider.value, 10f * Time.deltaTime);
           // The -4.5 offset matches the timeline origin used in EnterEditor and SpawnBpmTicks, so
           // time zero sits at x = -4.5 when unscrolled.
           timeLine.position = new Vector3(-scrollSpeed * smoothTimelinePos - 4.5f, 0f, 0f);
@@ -370,7 +370,7 @@ public class InputRecorder : MonoBehaviour
           if(inputsToSpawn[i])
           {
             GameObject keyObj = Instantiate(keyPrefab, timeLine);
-            if (inputs.inputs[i].key.ToString().Length > 1)
+            if (inputs.inputs[i].key.Length > 1)
             {
                 keyObj.transform.GetChild(2).GetComponent<Image>().enabled = true;
                 keyObj.transform.GetChild(1).gameObject.SetActive(false);
@@ -418,7 +418,7 @@ public class InputRecorder : MonoBehaviour
         // Old ticks are always cleared first, so a map without bpm ends with an empty tick lane.
         if(!(mapInfo.songInfo.bpm > 0f)) return;
         float spawnPos = -4.5f;
-        float tpTick = 60f / ((float)mapInfo.songInfo.bpm * (float)mapInfo.songInfo.bpmTickMultiplier);
+        float tpTick = 60f / ((float)mapInfo.songInfo.bpm * mapInfo.songInfo.bpmTickMultiplier);
         for (int i = 0; i < tpTickToSpawn; i++)
         {
             GameObject keyObj = Instantiate(bpmTick, bpmTickTimeline);

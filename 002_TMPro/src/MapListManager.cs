@@ -50,7 +50,6 @@ public class MapListManager : MonoBehaviour
         mapNames = MapManager.GetMapNames().ToList();
         UpdateMapList();
 
-        SongContent[] songs = FindObjectsOfType<SongContent>();
         StartCoroutine(LoadCo());
     }
 

@@ -521,7 +521,7 @@ public class MapPlayer : MonoBehaviour
             keyAnim.gradientImage.color = gradientColor;
 
             // Check if it is a letter or other special key, and if so, change the note sprite and display the icon
-            if(inp.inputs[meow].key.ToString().Length > 1) {
+            if(inp.inputs[meow].key.Length > 1) {
                 key.transform.GetChild(2).GetComponent<Image>().enabled = true;
                 key.transform.GetChild(1).gameObject.SetActive(false);
 

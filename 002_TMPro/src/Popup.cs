@@ -17,7 +17,7 @@ public class Popup : MonoBehaviour
         // such button closes this popup.
         foreach(CustomButton b in FindObjectsOfType<CustomButton>())
         {
-            b.GetComponent<CustomButton>().ev.AddListener(ClosePanel);
+            b.ev.AddListener(ClosePanel);
         }
     }
     void OnDestroy()

@@ -300,7 +300,7 @@ public class ResourceManager : MonoBehaviour
 
         IEnumerator LoadAudioCD(CustomAudio customAudio)
         {
-            using UnityWebRequest www = UnityWebRequestMultimedia.GetAudioClip($"{ThemePaths.GetThemeResourceFullPath(themeInfo.themeName, customAudio.audioPath)}", AudioType.WAV);
+            using UnityWebRequest www = UnityWebRequestMultimedia.GetAudioClip(ThemePaths.GetThemeResourceFullPath(themeInfo.themeName, customAudio.audioPath), AudioType.WAV);
 
             ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = true;
 

@@ -97,7 +97,6 @@ public class SongContent : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
         foreach (SongContent song in FindObjectsOfType<SongContent>())
         {
             song.selected = false;
-            song.selected = false;
             song.selectImage.SetActive(false);
             song.song.volume = 0f;
             song.song.Stop();
