@@ -37,7 +37,7 @@ public class MapListManager : MonoBehaviour
 
     private Coroutine swapCoroutine;
     private readonly Dictionary<GameObject, Coroutine> panelClosings = new();
-    public float fadeDuration = 0.15f; // Dur√©e du fondu
+    public float fadeDuration = 0.15f; // Durée du fondu
 
     public Transform loadingPanel;
     public Transform beatmaps;
@@ -256,7 +256,7 @@ public class MapListManager : MonoBehaviour
     {
         // Forces alpha to 0 at once, so the panel fades in from transparent even if it was left
         // visible.
-        FadeMenu(0, panel.transform, 0); // Sp√©cifique a cette fonction
+        FadeMenu(0, panel.transform, 0); // Spécifique a cette fonction
         // A close still waiting to turn the panel off is cancelled.
         if (panelClosings.TryGetValue(panel, out Coroutine closing)) StopCoroutine(closing);
         panel.SetActive(true); // ACTIVE LE PANEL
@@ -267,7 +267,7 @@ public class MapListManager : MonoBehaviour
     {
         // Starts from full alpha so the fade-out is visible. The panel is turned off only after
         // the 0.15 s fade.
-        FadeMenu(1, panel.transform, 0); // Sp√©cifique a cette fonction
+        FadeMenu(1, panel.transform, 0); // Spécifique a cette fonction
         panel.SetActive(true);
         FadeMenu(0, panel.transform, 0.15f);
 
@@ -301,7 +301,7 @@ public class MapListManager : MonoBehaviour
 
     IEnumerator FadeToSprite(Sprite targetSprite)
     {
-        // √âtape 1 : Effacer l‚Äôimage actuelle
+        // Étape 1 : Effacer l’image actuelle
         Color initialColor = mapBackground.color;
         float elapsedTime = 0f;
 
@@ -311,27 +311,27 @@ public class MapListManager : MonoBehaviour
             float t = elapsedTime / fadeDuration;
             Color newColor = initialColor;
             // The fade-out starts at the current alpha, so an interrupted swap fades on from there.
-            newColor.a = Mathf.Lerp(initialColor.a, 0f, t); // Passe de 100% √† 0%
+            newColor.a = Mathf.Lerp(initialColor.a, 0f, t); // Passe de 100% à 0%
             mapBackground.color = newColor;
             yield return null;
         }
 
-        // √âtape 2 : Changer l'image (instantan√©ment quand elle est invisible)
+        // Étape 2 : Changer l'image (instantanément quand elle est invisible)
         mapBackground.sprite = targetSprite;
 
-        // √âtape 3 : Allumer la nouvelle image progressivement
+        // Étape 3 : Allumer la nouvelle image progressivement
         elapsedTime = 0f;
         while (elapsedTime < fadeDuration)
         {
             elapsedTime += Time.deltaTime;
             float t = elapsedTime / fadeDuration;
             Color newColor = mapBackground.color;
-            newColor.a = Mathf.Lerp(0f, 1f, t); // Passe de 0% √† 100%
+            newColor.a = Mathf.Lerp(0f, 1f, t); // Passe de 0% à 100%
             mapBackground.color = newColor;
             yield return null;
         }
 
-        // Assurer l‚Äôopacit√© finale √† 100%
+        // Assurer l’opacité finale à 100%
         Color finalColor = mapBackground.color;
         // The loop can stop just short of t = 1, so alpha is set to 1 explicitly at the end.
         finalColor.a = 1f;

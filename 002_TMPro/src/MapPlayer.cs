@@ -240,8 +240,7 @@ public class MapPlayer : MonoBehaviour
         if(started == true && FindObjectOfType<ColorManager>().backgroundShake == true) {
             beatTime += Time.deltaTime;
 
-            // One beat lasts 60 / bpm seconds, e.g. 0.5 s at 120 bpm. If bpm is an integer type
-            // this is integer division and drops the fraction.
+            // One beat lasts 60 / bpm seconds, e.g. 0.5 s at 120 bpm.
             if(beatTime > 60 / mapInfo.songInfo.bpm) {
                 backgroundAnim.SetTrigger("Beat");
 
