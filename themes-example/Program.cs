@@ -3,7 +3,7 @@ using System.IO;
 using DalsaVia;
 
 /// <summary>
-/// Part 001 on its own, in the current folder: the user theme saved as a preset, exported to a
+/// The data layer on its own, in the current folder: the user theme saved as a preset, exported to a
 /// file, deleted and imported back; a second import of the same file is refused.
 /// </summary>
 public static class Program
