@@ -47,8 +47,8 @@ public class Popup : MonoBehaviour
     }
     public void ClosePanel()
     {
-        // Snaps to opaque, then fades out over the same 0.15 s that DestroyAfterFade waits before destroying
-        // the object.
+        // Snaps to opaque, then fades out over the same 0.15 s that DestroyAfterFade waits before
+        // destroying the object.
         FadeMenu(1f, transform, 0f);
         gameObject.SetActive(true);
         FadeMenu(0f, transform, .15f);
