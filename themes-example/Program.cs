@@ -3,8 +3,8 @@ using System.IO;
 using DalsaVia;
 
 /// <summary>
-/// The data layer on its own, in the current folder: the user theme saved as a preset, exported to a
-/// file, deleted and imported back; a second import of the same file is refused.
+/// The data layer on its own, in the current folder: the user theme saved as a preset, exported
+/// to a file, deleted and imported back; a second import of the same file is refused.
 /// </summary>
 public static class Program
 {
